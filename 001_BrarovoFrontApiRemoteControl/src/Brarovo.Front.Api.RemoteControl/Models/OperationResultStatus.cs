@@ -1,0 +1,9 @@
+namespace Brarovo.Front.Api.RemoteControl.Models
+{
+    public enum OperationResultStatus
+    {
+        Success,
+        Error,
+        NotImplemented
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Brarovo.MessageChannel.Tcp.Server.EventArguments
+{
+    public class ClientConnectedEventArgs: EventArgs
+    {
+        public string ClientId { get; set; }
+    }
+}

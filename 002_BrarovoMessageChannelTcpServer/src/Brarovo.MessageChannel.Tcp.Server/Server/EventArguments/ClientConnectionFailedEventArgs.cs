@@ -1,0 +1,11 @@
+using System;
+
+namespace Brarovo.MessageChannel.Tcp.Server.EventArguments
+{
+    public class ClientConnectionFailedEventArgs: EventArgs
+    {
+        public DateTime TimeStamp { get; set; }
+
+        public Exception Exception { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Brarovo.MessageChannel.Tcp.Server.EventArguments
+{
+    public class ClientDisconnectedEventArgs : EventArgs
+    {
+        public string ClientId { get; set; }
+    }
+}

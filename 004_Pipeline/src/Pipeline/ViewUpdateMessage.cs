@@ -1,0 +1,7 @@
+namespace Brarovo.Front.Api.IxleMex.Pipeline
+{
+    public class ViewUpdateMessage: IMessage
+    {
+        public int Counter { get; set; }
+    }
+}

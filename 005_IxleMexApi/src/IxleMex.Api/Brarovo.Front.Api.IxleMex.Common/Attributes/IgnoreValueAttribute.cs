@@ -1,0 +1,9 @@
+using System;
+
+namespace Brarovo.Front.Api.IxleMex.Common.Attributes
+{
+    public class IgnoreValueAttribute : Attribute
+    {
+        public IgnoreValueAttribute() { }
+    }
+}

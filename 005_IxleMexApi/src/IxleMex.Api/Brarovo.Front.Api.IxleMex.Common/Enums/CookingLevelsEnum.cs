@@ -1,0 +1,10 @@
+namespace Brarovo.Front.Api.IxleMex.Common.Enums
+{
+    public enum CookingLevelsEnum
+    {
+        None,
+        Low,
+        Middle,
+        High
+    }
+}

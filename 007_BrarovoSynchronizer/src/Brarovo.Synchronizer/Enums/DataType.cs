@@ -1,0 +1,9 @@
+namespace Brarovo.Synchronizer.Enums
+{
+    public enum DataType
+    {
+        Unknown,
+        FaderValue,
+        CurentInterval
+    }
+}

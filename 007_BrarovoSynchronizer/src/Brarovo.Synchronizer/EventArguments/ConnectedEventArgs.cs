@@ -1,0 +1,8 @@
+using System;
+
+namespace Brarovo.Synchronizer.EventArguments
+{
+    public class ConnectedEventArgs : EventArgs
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace Brarovo.Synchronizer.EventArguments
+{
+    public class DisconnectedEventArgs : EventArgs
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Brarovo.Synchronizer.EventArguments
+{
+    public class ServerStartedEventArgs : EventArgs
+    {
+        
+    }
+}
