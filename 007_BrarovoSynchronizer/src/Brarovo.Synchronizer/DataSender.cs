@@ -13,12 +13,12 @@ namespace Brarovo.Synchronizer
         private readonly UdpClient udpClient;
         private IPEndPoint endPoint;
 
-        public DataSender(int port, ILogger logger = null)
+        public DataSender(int port, ILogger logger = null, IPAddress sendAddress = null)
         {
             this.logger = logger ?? LogManager.GetLogger(nameof(DataSender));
 
-            endPoint = new IPEndPoint(IPAddress.Broadcast, port);
-            udpClient = new UdpClient();
+            endPoint = new IPEndPoint(sendAddress ?? IPAddress.Broadcast, port);
+            udpClient = new UdpClient { EnableBroadcast = true };
         }
 
         public event EventHandler<ErrorEventArgs> ErrorOccurred;

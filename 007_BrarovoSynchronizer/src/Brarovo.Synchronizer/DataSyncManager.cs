@@ -7,6 +7,7 @@ using Brarovo.Synchronizer.Contracts;
 using Brarovo.Synchronizer.EventArguments;
 using Brarovo.Synchronizer.Models;
 using System.IO;
+using ErrorEventArgs = Brarovo.Synchronizer.EventArguments.ErrorEventArgs;
 
 namespace Brarovo.Synchronizer
 {
@@ -19,12 +20,12 @@ namespace Brarovo.Synchronizer
         private readonly string ipAddress = "undefined";
         private readonly Guid senderId = Guid.NewGuid();
 
-        public DataSyncManager(int port, ILogger logger = null)
+        public DataSyncManager(int port, ILogger logger = null, IPAddress sendAddress = null)
         {
             this.logger = logger ?? LogManager.GetLogger(nameof(DataSyncManager));
 
             dataReceiver = new DataReceiver(port, logger);
-            dataSender = new DataSender(port, logger);
+            dataSender = new DataSender(port, logger, sendAddress);
 
             var host = Dns.GetHostByName(Dns.GetHostName());
             if (host != null && host.AddressList.Length > 0)

@@ -22,5 +22,10 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Models
         /// </summary>
         [IgnoreCheck]
         public string FirstIpOctet { get; set; } = string.Empty;
+        /// <summary>
+        /// Адрес рассылки UDP для синхронизации с плагинами других терминалов
+        /// </summary>
+        [IgnoreCheck]
+        public string UdpSendAddress { get; set; } = "255.255.255.255";
     }
 }

@@ -74,7 +74,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
                 TerminalCode = config.PluginSettings.TerminalCode,
                 TerminalMode = "Fries",
                 TerminalName = "Fries on " + terminal.Name,
-                RegisteredExternalOperation = Utils.GetUniqueOperationName(terminal.Id, PluginType.Fries)
+                RegisteredExternalOperation = Utils.GetUniqueOperationName(terminal.Id, PluginType.Fri)
             };
             
             return terminalInfo;

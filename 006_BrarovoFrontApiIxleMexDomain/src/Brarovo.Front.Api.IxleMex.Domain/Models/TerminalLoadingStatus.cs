@@ -29,7 +29,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Models
             {
                 var stepName = LoadingStatus.Helpers.Enums.Helpers.EnumHelper.GetAttributeOfType<LoadingStatus.Helpers.Enums.Attributes.StatusValueAttribute>(c.Status);
                 var prevStepName = LoadingStatus.Helpers.Enums.Helpers.EnumHelper.GetAttributeOfType<System.ComponentModel.DescriptionAttribute>(c.Id);
-                result.Add(new TerminalLoadingStatus() { Message = c.Messages.ToArray(), StepColor = stepName.Color, StepName = prevStepName.Description, StepText = stepName.Text });
+                result.Add(new TerminalLoadingStatus() { Message = c.Messages?.ToArray(), StepColor = stepName.Color, StepName = prevStepName.Description, StepText = stepName.Text });
             }
 
             return result;

@@ -64,7 +64,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 
 			if (repo == null || string.IsNullOrEmpty(friesConfig.PluginSettings.TerminalCode))
 			{
-				var componentDefinitionStateId = CheckerHelper.GetComponentDefinitionByStateId(this.pluginChecker, ComponentDefinitionStateId.WebServerConnectionSuccess);
+				var componentDefinitionStateId = CheckerHelper.GetComponentDefinitionByStateId(this.pluginChecker, ComponentDefinitionStateId.iikoWeb);
 				ComponentDefinitionHelper.Error(componentDefinitionStateId, "Данные с iikoWeb не доступны.");
 			}
 
@@ -208,22 +208,22 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 			var basketsLevel = new BasketsLevel();
 			if (numSmall <= friesConfig.FriSettings.MaxMode1)
 			{
-				basketsLevel.DegreePrepared = CookingLevelsEnum.Level1;
+				basketsLevel.DegreePrepared = CookingLevelsEnum.Low;
 				basketsLevel.BasketsQuantity = numSmall.RoundBy(0.5m);
 			}
 			else if (numMed <= friesConfig.FriSettings.MaxMode2)
 			{
-				basketsLevel.DegreePrepared = CookingLevelsEnum.Level2;
+				basketsLevel.DegreePrepared = CookingLevelsEnum.Middle;
 				basketsLevel.BasketsQuantity = numMed.RoundBy(0.5m);
 			}
 			else if (numLarge <= friesConfig.FriSettings.MaxMode3)
 			{
-				basketsLevel.DegreePrepared = CookingLevelsEnum.Level2;
+				basketsLevel.DegreePrepared = CookingLevelsEnum.Middle;
 				basketsLevel.BasketsQuantity = numLarge.RoundBy(0.5m);
 			}
 			else
 			{
-				basketsLevel.DegreePrepared = CookingLevelsEnum.Level3;
+				basketsLevel.DegreePrepared = CookingLevelsEnum.High;
 				basketsLevel.BasketsQuantity = numLarge.RoundBy(0.5m);
 			}
 
@@ -245,7 +245,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 					CachedSalesPlanIsSet = false;
 					UpdateData();
 					UpdateServicePlanInCache(salesPlan);
-					var componentDefinitionStateId = CheckerHelper.GetComponentDefinitionByStateId(pluginChecker, ComponentDefinitionStateId.WebServerConnectionSuccess);
+					var componentDefinitionStateId = CheckerHelper.GetComponentDefinitionByStateId(pluginChecker, ComponentDefinitionStateId.iikoWeb);
 					ComponentDefinitionHelper.Success(componentDefinitionStateId);
 				}
 				catch (CloudApi.Client.HttpUnsuccessfulStatusCodeException httpEx)
@@ -287,7 +287,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 						msgForComponents = "Данные с iikoWeb недоступны.";
 					}
 
-					var wsComponent = CheckerHelper.GetComponentDefinitionByStateId(pluginChecker, ComponentDefinitionStateId.WebServerConnectionSuccess);
+					var wsComponent = CheckerHelper.GetComponentDefinitionByStateId(pluginChecker, ComponentDefinitionStateId.iikoWeb);
 					if (wsComponent.State.Status == Status.Unknown)
 					{
 						// Пытаемся бороться, когда параллельно чекер пишет стейты, т.к. это может вообще запортить и сделает невалидным весь статус
@@ -309,7 +309,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 					logger.Error("Unexpected error in UpdateIikoSalesPlan: " + ex);
 					eventViewerHelper?.WriteError($"Данные с iikoWeb недоступны\r\n{ex.Message}");
 
-					var wsComponent = CheckerHelper.GetComponentDefinitionByStateId(pluginChecker, ComponentDefinitionStateId.WebServerConnectionSuccess);
+					var wsComponent = CheckerHelper.GetComponentDefinitionByStateId(pluginChecker, ComponentDefinitionStateId.iikoWeb);
 					if (wsComponent.State.Status == Status.Unknown)
 					{
 						// Пытаемся бороться, когда параллельно чекер пишет стейты, т.к. это может вообще запортить и сделает невалидным весь статус
@@ -334,7 +334,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 
 					UpdateData();
 
-					var wsComponent = CheckerHelper.GetComponentDefinitionByStateId(this.pluginChecker, ComponentDefinitionStateId.WebServerConnectionSuccess);
+					var wsComponent = CheckerHelper.GetComponentDefinitionByStateId(this.pluginChecker, ComponentDefinitionStateId.iikoWeb);
 					if (wsComponent.State.Status == Status.Unknown)
 					{
 						// Пытаемся бороться, когда параллельно чекер пишет стейты, т.к. это может вообще запортить и сделает невалидным весь статус
@@ -352,7 +352,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 			{
 				this.salesPlan = null;
 				CachedSalesPlanIsSet = false;
-				var wsComponent = CheckerHelper.GetComponentDefinitionByStateId(pluginChecker, ComponentDefinitionStateId.WebServerConnectionSuccess);
+				var wsComponent = CheckerHelper.GetComponentDefinitionByStateId(pluginChecker, ComponentDefinitionStateId.iikoWeb);
 				if (wsComponent.State.Status == Status.Unknown)
 				{
 					// Пытаемся бороться, когда параллельно чекер пишет стейты, т.к. это может вообще запортить и сделает невалидным весь статус
@@ -573,16 +573,16 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 
 			switch (info.DegreePrepared)
 			{
-				case CookingLevelsEnum.Level1:
-					result.DegreePrepared = CookingLevelsEnum.Level1;
+				case CookingLevelsEnum.Low:
+					result.DegreePrepared = CookingLevelsEnum.Low;
 					break;
 
-				case CookingLevelsEnum.Level2:
-					result.DegreePrepared = CookingLevelsEnum.Level2;
+				case CookingLevelsEnum.Middle:
+					result.DegreePrepared = CookingLevelsEnum.Middle;
 					break;
 
-				case CookingLevelsEnum.Level3:
-					result.DegreePrepared = CookingLevelsEnum.Level3;
+				case CookingLevelsEnum.High:
+					result.DegreePrepared = CookingLevelsEnum.High;
 					break;
 			}
 

@@ -410,7 +410,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 
                     if(kitchenOrders == null || !kitchenOrders.Any())
                     {
-                        ComponentDefinitionHelper.Success(CheckerHelper.GetComponentDefinitionByStateId(this.globalChecker, ComponentDefinitionStateId.GetDataFromIiko));
+                        ComponentDefinitionHelper.Success(CheckerHelper.GetComponentDefinitionByStateId(this.globalChecker, ComponentDefinitionStateId.Orders));
 
                         break;
                     }
@@ -477,9 +477,9 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
                         this.KitchenOrdersErrorEvent?.Invoke(this, $"Can't update old orders {string.Join(", ", badOrders.Select(id => id))}");
                     }
 
-                    if(CheckerHelper.GetComponentDefinitionByStateId(this.globalChecker, ComponentDefinitionStateId.GetDataFromIiko).State.Status == Status.Failed)
+                    if(CheckerHelper.GetComponentDefinitionByStateId(this.globalChecker, ComponentDefinitionStateId.Orders).State.Status == Status.Error)
                     {
-                        ComponentDefinitionHelper.Success(CheckerHelper.GetComponentDefinitionByStateId(this.globalChecker, ComponentDefinitionStateId.GetDataFromIiko));
+                        ComponentDefinitionHelper.Success(CheckerHelper.GetComponentDefinitionByStateId(this.globalChecker, ComponentDefinitionStateId.Orders));
                     }
 
                     this.KitchenOrdersChanged?.Invoke();
