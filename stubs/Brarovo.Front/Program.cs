@@ -1,5 +1,5 @@
 // Stand-in for the Brarovo Front POS program: sets up PluginContext on the in-memory POS, plays the plugins the
-// fries plugin talks to, and reads typed commands (see Usage) that drive them through RemoteController.
+// fries plugin talks to, creates the fries plugin (IxleMexPlugin) as the POS would, and reads typed commands (see Usage) that drive them through RemoteController.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -28,6 +28,11 @@ namespace Brarovo.Front
             using var uhcClient = new RemoteClient(PluginType.Uhc);
             uhcClient.RegisterOperations(new SimpleRemoteControlProvider(pos, PluginContext.Log, "UHC1",
                 ModuleIdProvider.KdsBalanserModuleId, ModuleIdProvider.UhcModuleId));
+
+            pos.PublishExternalNotification("CloudApiConnectionStatus", "Alive");
+            using var friesPlugin = new Api.IxleMex.IxleMexPlugin();
+            if (PluginContext.ShutdownReason != null)
+                Console.WriteLine("the fries plugin shut down: " + PluginContext.ShutdownReason);
 
             var controller = new RemoteController(new ModuleIdProvider());
             var found = new List<IPluginInfo>();

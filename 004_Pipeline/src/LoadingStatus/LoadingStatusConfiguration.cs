@@ -32,7 +32,7 @@ namespace Brarovo.Front.Api.IxleMex.LoadingStatus
         {
             var actions = new ComponentDefinitionActions(settings, logger, eventViewerHelper, errorParser);
 
-            var cd = new ComponentDefinition<IComponentDefinitionState>(new ComponentDefinitionState { Id = ComponentDefinitionStateId.SettingsId }, actions.SettingsAction);
+            var cd = new ComponentDefinition<IComponentDefinitionState>(new ComponentDefinitionState { Id = ComponentDefinitionStateId.SettingsPlugin }, actions.SettingsAction);
 
             checker.AddComponentDefinition(cd);
         }
@@ -42,22 +42,22 @@ namespace Brarovo.Front.Api.IxleMex.LoadingStatus
             var actions = new ComponentDefinitionActions(settings, logger, eventViewerHelper, errorParser);
             
             // RouteServer
-            var cd = new ComponentDefinition<IComponentDefinitionState>(new ComponentDefinitionState { Id = ComponentDefinitionStateId.RemoteAccessRouteServerType }, actions.RouteAcion);
+            var cd = new ComponentDefinition<IComponentDefinitionState>(new ComponentDefinitionState { Id = ComponentDefinitionStateId.Route }, actions.RouteAcion);
             checker.AddComponentDefinition(cd);
             
             // HQ
             cd = new ComponentDefinition<IComponentDefinitionState>(new ComponentDefinitionState
             {
-                Id = ComponentDefinitionStateId.ConnectToHQ,
-                Status = global::LoadingStatus.Helpers.Enums.Status.SUCCESS
+                Id = ComponentDefinitionStateId.iikoWeb,
+                Status = global::LoadingStatus.Helpers.Enums.Status.Success
             });
             checker.AddComponentDefinition(cd);
 
             // iiko.Cloud
             cd = new ComponentDefinition<IComponentDefinitionState>(new ComponentDefinitionState
             {
-                Id = ComponentDefinitionStateId.ConnectToIikoCloud,
-                Status = global::LoadingStatus.Helpers.Enums.Status.SUCCESS
+                Id = ComponentDefinitionStateId.Orders,
+                Status = global::LoadingStatus.Helpers.Enums.Status.Success
             });
             checker.AddComponentDefinition(cd);
         }

@@ -19,7 +19,7 @@ namespace Brarovo.Front.Api.Pos
         private readonly object sync = new object();
         private readonly List<ITerminal> terminals = new List<ITerminal>();
         private readonly Dictionary<(Guid, string, string), Delegate> operations = new Dictionary<(Guid, string, string), Delegate>();
-        private readonly Dictionary<string, Subject<string>> externalNotifications = new Dictionary<string, Subject<string>>();
+        private readonly Dictionary<string, ReplaySubject<string>> externalNotifications = new Dictionary<string, ReplaySubject<string>>();
         private readonly Subject<EntityChangedEventArgs<IKitchenOrder>> kitchenOrderChanged = new Subject<EntityChangedEventArgs<IKitchenOrder>>();
         private readonly Dictionary<Guid, KitchenOrder> kitchenOrders = new Dictionary<Guid, KitchenOrder>();
         private readonly Dictionary<Guid, Dictionary<string, ExternalDataItem>> externalData = new Dictionary<Guid, Dictionary<string, ExternalDataItem>>();
@@ -76,15 +76,15 @@ namespace Brarovo.Front.Api.Pos
 
         public IObservable<string> GetExternalNotificationSubscription(string notificationName) => GetNotificationSubject(notificationName);
 
-        /// <summary>What a plugin's SendExternalNotification does: every subscriber of the name receives the message.</summary>
+        /// <summary>What a plugin's SendExternalNotification does: every subscriber of the name receives the message; a later one, the last message.</summary>
         public void PublishExternalNotification(string notificationName, string message) => GetNotificationSubject(notificationName).OnNext(message);
 
-        private Subject<string> GetNotificationSubject(string notificationName)
+        private ReplaySubject<string> GetNotificationSubject(string notificationName)
         {
             lock (sync)
             {
                 if (!externalNotifications.TryGetValue(notificationName, out var subject))
-                    externalNotifications[notificationName] = subject = new Subject<string>();
+                    externalNotifications[notificationName] = subject = new ReplaySubject<string>(1);
                 return subject;
             }
         }

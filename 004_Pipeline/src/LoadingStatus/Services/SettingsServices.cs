@@ -38,7 +38,7 @@ namespace Brarovo.Front.Api.IxleMex.LoadingStatus.Services
 
                         if (errorInfo.Errors.Count > 1)
                         {
-                            var warnings = errorInfo.Errors.Where(e => e.Type == SettingsErrorInfo.TypeError.Warning);
+                            var warnings = errorInfo.Errors.Where(e => e.Type == SettingsErrorInfo.TypeError.ValueIsNotCorrect);
                             if (warnings.Any())
                             {
                                 if (warnings.Count() > 1)
@@ -47,7 +47,7 @@ namespace Brarovo.Front.Api.IxleMex.LoadingStatus.Services
                                     status.ErrorMessages.Add(warnings.First().Message);
                             }
 
-                            var exceptions = errorInfo.Errors.Where(e => e.Type == SettingsErrorInfo.TypeError.Exception);
+                            var exceptions = errorInfo.Errors.Where(e => e.Type == SettingsErrorInfo.TypeError.ParamIsNotFound);
                             if (exceptions.Any())
                             {
                                 if (exceptions.Count() > 1)

@@ -46,6 +46,10 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Models
         /// Имя файла базы данных плагина
         /// </summary>
         public string StorageDbName { get; set; }
+        /// <summary>
+        /// Адрес iikoWeb (схема, хост и порт), например http://127.0.0.1:8085
+        /// </summary>
+        public string IikoWebAddress { get; set; } = string.Empty;
 
         /// <summary>
         /// Отладочный признак ошибки старых заказов

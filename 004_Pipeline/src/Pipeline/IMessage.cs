@@ -1,0 +1,9 @@
+namespace Brarovo.Front.Api.IxleMex.Pipeline
+{
+    /// <summary>
+    /// Сообщение очереди обработчика плагина.
+    /// </summary>
+    public interface IMessage
+    {
+    }
+}
