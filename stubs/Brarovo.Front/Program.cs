@@ -5,25 +5,31 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Brarovo.Front.Api;
+using Brarovo.Front.Api.Data.Kitchen;
 using Brarovo.Front.Api.Pos;
 using Brarovo.Front.Api.RemoteControl.Client;
 using Brarovo.Front.Api.RemoteControl.Contracts;
 using Brarovo.Front.Api.RemoteControl.Models;
 using Brarovo.Front.Api.RemoteControl.Server;
+using Newtonsoft.Json;
 
 namespace Brarovo.Front
 {
     public static class Program
     {
-        private const string Usage = "commands: plugins | switchmenu N | guests+ N | guests- N | kvs N | status N [timeoutSec] | help | quit  (N = number in the last 'plugins' list)";
+        private const string Usage = "commands: order FILE | orders | plugins | switchmenu N | guests+ N | guests- N | kvs N | status N [timeoutSec] | help | quit  (N = number in the last 'plugins' list)";
 
         public static int Main(string[] args)
         {
             var logPath = Path.Combine(AppContext.BaseDirectory, "Brarovo.Front.log");
             using var logWriter = new StreamWriter(logPath, append: true) { AutoFlush = true };
+            var dataFolder = args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "Data");
             var pos = new InMemoryPos("POS-1");
             PluginContext.Initialize(pos, pos, new PosLog(logWriter));
-            Console.WriteLine($"Brarovo Front stand-in on terminal {pos.HostTerminal.Name}; log: {logPath}");
+            Console.WriteLine($"Brarovo Front stand-in on terminal {pos.HostTerminal.Name}; data: {dataFolder}; log: {logPath}");
+            using var balancer = new KdsBalancer(pos, JsonConvert.DeserializeObject<KdsBalancer.Routing>(File.ReadAllText(Path.Combine(dataFolder, "routing.json"))));
+            foreach (var file in Directory.GetFiles(Path.Combine(dataFolder, "orders"), "*.json").OrderBy(f => f))
+                pos.AddOrUpdateKitchenOrder(ReadOrder(file));
 
             using var uhcClient = new RemoteClient(PluginType.Uhc);
             uhcClient.RegisterOperations(new SimpleRemoteControlProvider(pos, PluginContext.Log, "UHC1",
@@ -45,7 +51,7 @@ namespace Brarovo.Front
                 if (words[0] == "quit") break;
                 try
                 {
-                    Console.WriteLine(Run(controller, found, words) ?? Usage);
+                    Console.WriteLine(RunOrderCommand(pos, words) ?? Run(controller, found, words) ?? Usage);
                 }
                 catch (Exception e)
                 {
@@ -53,6 +59,22 @@ namespace Brarovo.Front
                 }
             }
             return 0;
+        }
+
+        private static KitchenOrder ReadOrder(string file) => JsonConvert.DeserializeObject<KitchenOrder>(File.ReadAllText(file));
+
+        private static string RunOrderCommand(InMemoryPos pos, string[] words)
+        {
+            if (words[0] == "order" && words.Length > 1)
+            {
+                var order = ReadOrder(words[1]);
+                pos.AddOrUpdateKitchenOrder(order);
+                return $"kitchen order {order.Number} ({order.Id}) added";
+            }
+            if (words[0] != "orders") return null;
+            var orders = pos.GetKitchenOrders(false).ToList();
+            return orders.Count == 0 ? "no kitchen orders" : string.Join(Environment.NewLine, orders.Select(o =>
+                $"{o.Number} {o.Id} items={o.Items.Count} routing={pos.TryGetKitchenOrderExternalDataByKey(o, KdsBalancer.DataKey)}"));
         }
 
         private static string Run(IRemoteController controller, List<IPluginInfo> found, string[] words)
