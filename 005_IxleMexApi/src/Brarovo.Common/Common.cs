@@ -30,8 +30,6 @@ namespace Brarovo.Common.Logging
 
         public void Info(string message) => CurrentLogger.Info(message);
 
-        public void Warn(string message) => CurrentLogger.Warn(message);
-
         public void Error(string message) => CurrentLogger.Error(message);
     }
 }

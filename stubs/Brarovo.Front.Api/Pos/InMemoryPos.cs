@@ -32,13 +32,6 @@ namespace Brarovo.Front.Api.Pos
 
         public Terminal HostTerminal { get; }
 
-        public Terminal AddTerminal(string name)
-        {
-            var terminal = new Terminal { Name = name };
-            lock (sync) terminals.Add(terminal);
-            return terminal;
-        }
-
         public IEnumerable<ITerminal> GetTerminals()
         {
             lock (sync) return terminals.ToList();
