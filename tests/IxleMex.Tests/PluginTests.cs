@@ -142,12 +142,14 @@ namespace IxleMex.Tests
                     if (m == "TerminalLoadingStatus")
                         screen.Send("TerminalLoadingStatus " + Brarovo.Common.Helpers.XmlSerializerHelper.Serialize(new PluginStatus
                         {
-                            ComponentStatuses = new[] { new ComponentStatus { Id = Brarovo.Front.Api.IxleMex.Common.LoadingStatus.Enums.ComponentDefinitionStateId.ConnectionUI, Status = global::LoadingStatus.Helpers.Enums.Status.Success } }
+                            ComponentStatuses = new[] { new ComponentStatus { Id = Brarovo.Front.Api.IxleMex.Common.LoadingStatus.Enums.ComponentDefinitionStateId.ConnectionUI, Status = global::LoadingStatus.Helpers.Enums.Status.Success },
+                                new ComponentStatus { Id = Brarovo.Front.Api.IxleMex.Common.LoadingStatus.Enums.ComponentDefinitionStateId.SettingsPlugin, Status = global::LoadingStatus.Helpers.Enums.Status.Success } }
                         }));
             });
             answering.Start();
             var both = controller.GetTerminalLoadingStatus(plugin, 5).Result;
             Assert.Contains("Проверка связи с плагином", both);
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(both, "Проверка файлов конфигурации Plugin"));
         }
 
         [Fact]

@@ -309,9 +309,11 @@ namespace Brarovo.Front.Api.IxleMex.Pipeline
             var deadline = DateTime.Now.AddSeconds(timeout);
             while (DateTime.Now < deadline && asked.Any(id => clients.ContainsKey(id) && !screenStatuses.ContainsKey(id)))
                 await Task.Delay(100).ConfigureAwait(false);
-            var result = new List<TerminalLoadingStatus>(GetPluginStatus().GetTerminalLoadingStatus());
+            var pluginStatus = GetPluginStatus();
+            var result = new List<TerminalLoadingStatus>(pluginStatus.GetTerminalLoadingStatus());
+            // экран отвечает и статусами плагина, какими их получил: от экрана берутся только его собственные
             foreach (var status in screenStatuses.Values)
-                result.AddRange(status.GetTerminalLoadingStatus());
+                result.AddRange(new PluginStatus { ComponentStatuses = status.ComponentStatuses.Where(c => pluginStatus.ComponentStatuses.All(p => p.Id != c.Id)).ToArray() }.GetTerminalLoadingStatus());
             return SerializeHelper.Serialize(result);
         }
 

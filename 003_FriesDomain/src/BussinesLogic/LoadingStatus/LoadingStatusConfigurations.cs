@@ -22,7 +22,7 @@ namespace Fries.Domain.LoadingStatus
             var settingsDefinition = new ComponentDefinition<IComponentDefinitionState>(
                 new ComponentDefinitionState()
                 {
-                    Id = ComponentDefinitionStateId.Settings
+                    Id = ComponentDefinitionStateId.SettingsUI
                 },
                 componentDefinitionActions.SettingsAction
             );
@@ -32,7 +32,7 @@ namespace Fries.Domain.LoadingStatus
             var connectionDefenition = new ComponentDefinition<IComponentDefinitionState>(
                 new ComponentDefinitionState()
                 {
-                    Id = ComponentDefinitionStateId.Connection,
+                    Id = ComponentDefinitionStateId.ConnectionUI,
                     Status = Status.Waiting
                 });
             checker.AddComponentDefinition(connectionDefenition);

@@ -49,9 +49,9 @@ namespace Fries.Domain.BussinesLogic.Logics
 
         private bool LoadingStatusIsSuccess => pluginStatus != null && frontStatus != null &&
                                                pluginStatus.ComponentStatuses.Length > 0 &&
-                                               pluginStatus.ComponentStatuses.All(s => s.Status == Status.Green || s.Status == Status.Yellow) &&
+                                               pluginStatus.ComponentStatuses.All(s => s.Status == Status.Success || s.Status == Status.Warning) &&
                                                frontStatus.ComponentStatuses.Length > 0 &&
-                                               frontStatus.ComponentStatuses.All(s => s.Status == Status.Green || s.Status == Status.Yellow);
+                                               frontStatus.ComponentStatuses.All(s => s.Status == Status.Success || s.Status == Status.Warning);
 
         readonly object locker = new object();
         

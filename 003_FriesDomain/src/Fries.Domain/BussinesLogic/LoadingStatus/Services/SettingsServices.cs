@@ -41,7 +41,7 @@ namespace Fries.Domain.LoadingStatus.Services
 
                         if (settingsErrorInfo.Errors.Count > 1)
                         {
-                            var invalidValues = settingsErrorInfo.Errors.Where(e => e.Type == SettingsErrorInfo.TypeError.InvalidValue);
+                            var invalidValues = settingsErrorInfo.Errors.Where(e => e.Type == SettingsErrorInfo.TypeError.ValueIsNotCorrect);
                             if (invalidValues.Any())
                             {
                                 if (invalidValues.Count() > 1)
@@ -53,7 +53,7 @@ namespace Fries.Domain.LoadingStatus.Services
                                     status.ErrorMessages.Add(invalidValues.First().Message);
                                 }
                             }
-                            var notFoundParameters = settingsErrorInfo.Errors.Where(e => e.Type == SettingsErrorInfo.TypeError.ParameterNotFound);
+                            var notFoundParameters = settingsErrorInfo.Errors.Where(e => e.Type == SettingsErrorInfo.TypeError.ParamIsNotFound);
                             if (notFoundParameters.Any())
                             {
                                 if (notFoundParameters.Count() > 1)

@@ -93,12 +93,12 @@ namespace Fries.Domain.BussinesLogic
         {
             lock (checkerLocker)
             {
-                var definitionState = CheckerHelper.GetComponentDefinitionByStateId(sender, ComponentDefinitionStateId.FrontData).State;
-                if (!tcpClientStarted && (definitionState.Status == LoadingStatus.Helpers.Enums.Status.Success || definitionState.Status == LoadingStatus.Helpers.Enums.Status.Warning))
+                var definitionState = CheckerHelper.GetComponentDefinitionByStateId(sender, ComponentDefinitionStateId.SettingsUI).State;
+                if (!tcpClientStarted && (definitionState.Status == global::LoadingStatus.Helpers.Enums.Status.Success || definitionState.Status == global::LoadingStatus.Helpers.Enums.Status.Warning))
                 {
                     tcpClientStarted = true;
 
-                    var definition = CheckerHelper.GetComponentDefinitionByStateId(checker, ComponentDefinitionStateId.TcpClientReady);
+                    var definition = CheckerHelper.GetComponentDefinitionByStateId(checker, ComponentDefinitionStateId.ConnectionUI);
                     
                     try
                     {
@@ -134,7 +134,7 @@ namespace Fries.Domain.BussinesLogic
 
                         lock (checkerLocker)
                         {
-                            if (definition.State.Status != LoadingStatus.Helpers.Enums.Status.Success)
+                            if (definition.State.Status != global::LoadingStatus.Helpers.Enums.Status.Success)
                             {
                                 definition.Error($"Не удается установить соединение с сервером приложения.");
                             }
@@ -263,14 +263,14 @@ namespace Fries.Domain.BussinesLogic
                 connected = true;
                 lock (checkerLocker)
                 {
-                    CheckerHelper.GetComponentDefinitionByStateId(checker, ComponentDefinitionStateId.TcpClientReady).Success();
+                    CheckerHelper.GetComponentDefinitionByStateId(checker, ComponentDefinitionStateId.ConnectionUI).Success();
                 }
             }
             logger.Info("[LightningBusinessLogic:MessageReceivedEventHandler] Message is Received.\n" + e.Message);
-            if (e.Message.Equals(IdOperations.GETTING_LOADING_PLUGIN_CHECKER_STATUSES.ToString(),
+            if (e.Message.Equals(IdOperations.TerminalLoadingStatus.ToString(),
                     StringComparison.CurrentCultureIgnoreCase))
             {
-                string userActionMessage = $"{IdOperations.GETTING_LOADING_PLUGIN_CHECKER_STATUSES} {Brarovo.Common.Helpers.XmlSerializerHelper.Serialize(view.GetTerminalStatus())}";
+                string userActionMessage = $"{IdOperations.TerminalLoadingStatus} {Brarovo.Common.Helpers.XmlSerializerHelper.Serialize(view.GetTerminalStatus())}";
                 if (!string.IsNullOrEmpty(userActionMessage))
                 {
                     tcpClient.SendMessageAsync(userActionMessage).Wait();
