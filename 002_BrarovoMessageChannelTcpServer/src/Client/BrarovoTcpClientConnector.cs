@@ -129,9 +129,10 @@ namespace Brarovo.MessageChannel.Tcp.Client.Client
                     channel.MessageReceivedEvent += (s, e) => MessageReceivedEvent?.Invoke(this, new ServerMessageReceivedEventArgs { Message = e.Message });
                     channel.DisconnectedEvent += Disconnected;
                     channel.ConnectionFailedEvent += (s, e) => Disconnected(s, new DisconnectedEventArgs());
-                    channel.StartReading();
                     logger?.Info($"[{nameof(BrarovoTcpClientConnector)}] connected to server {server.Index}.");
+                    // "connected" goes before the first message: reading starts after the handlers have run
                     ServerConnectedEvent?.Invoke(this, new ServerConnectedEventArgs { ServerIndex = server.Index });
+                    channel.StartReading();
                     return;
                 }
                 catch (Exception e) when (!cancellation.IsCancellationRequested)
