@@ -100,13 +100,12 @@ namespace Fries.Domain.BussinesLogic.Entities
     }
 
     /// <summary>
-    /// Статус компонента: название проверки, текст и цвет статуса, сообщения
+    /// Статус компонента: название проверки, текст статуса, сообщения
     /// </summary>
     public class ComponentStatus
     {
         public string Name { get; set; }
         public string Text { get; set; }
-        public string Color { get; set; }
         public string[] Messages { get; set; }
     }
 }

@@ -17,16 +17,11 @@ namespace Fries.Domain.BussinesLogic.Helpers
             if (pluginStatus?.ComponentStatuses == null)
                 return result;
 
-            result.ComponentStatuses.AddRange(pluginStatus.ComponentStatuses.Select(c =>
+            result.ComponentStatuses.AddRange(pluginStatus.ComponentStatuses.Select(c => new ComponentStatus
             {
-                var status = EnumHelper.GetAttributeOfType<StatusValueAttribute>(c.Status);
-                return new ComponentStatus
-                {
-                    Name = EnumHelper.GetAttributeOfType<DescriptionAttribute>(c.Id).Description,
-                    Text = status.Text,
-                    Color = status.Color,
-                    Messages = c.Messages
-                };
+                Name = EnumHelper.GetAttributeOfType<DescriptionAttribute>(c.Id).Description,
+                Text = EnumHelper.GetAttributeOfType<StatusValueAttribute>(c.Status).Text,
+                Messages = c.Messages
             }));
             return result;
         }
