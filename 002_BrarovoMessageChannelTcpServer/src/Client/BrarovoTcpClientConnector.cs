@@ -98,7 +98,7 @@ namespace Brarovo.MessageChannel.Tcp.Client.Client
         public event EventHandler<ServerDisconnectedEventArgs> ServerDisconnectedEvent;
         public event EventHandler<ServerConnectionFailedEventArgs> ServerConnectionFailedEvent;
 
-        /// <param name="attempts">attempts after the first one; 0 or less: no limit</param>
+        /// <param name="attempts">attempts after the first one; less than 0: no limit</param>
         public BrarovoTcpClientConnector(List<ServerInfo> servers, int port, int timeoutSeconds, int attempts, ILogger logger = null)
         {
             if (servers == null || servers.Count == 0)
@@ -141,7 +141,7 @@ namespace Brarovo.MessageChannel.Tcp.Client.Client
                     serverNumber++;
                     logger?.Warn($"[{nameof(BrarovoTcpClientConnector)}] attempt {attempt} to connect to server {server.Index} failed: {e.Message}");
                     ServerConnectionFailedEvent?.Invoke(this, new ServerConnectionFailedEventArgs { AttemptNumber = attempt, Exception = e });
-                    if (attempts > 0 && attempt > attempts)
+                    if (attempts >= 0 && attempt > attempts)
                         return;
                     await Task.Delay(TimeSpan.FromSeconds(1)).ConfigureAwait(false);
                 }

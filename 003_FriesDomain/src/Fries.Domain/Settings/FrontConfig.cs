@@ -46,12 +46,12 @@ namespace Brarovo.Front.Api.IxleMex.Common.Models.Settings.BaseSettings
         /// <summary>
         /// Номер TCP порта плагина
         /// </summary>
-        public int TcpPortNumber { get; set; } = 15001;
+        public int TcpPortNumber { get; set; }
 
         /// <summary>
         /// Время ожидания соединения, с
         /// </summary>
-        public int ConnectionTimeout { get; set; } = 5;
+        public int ConnectionTimeout { get; set; }
 
         /// <summary>
         /// Количество попыток соединения (0 - без ограничения)
@@ -64,6 +64,6 @@ namespace Brarovo.Front.Api.IxleMex.Common.Models.Settings.BaseSettings
         /// <summary>
         /// Максимальное время ожидания связи с плагином при загрузке, с
         /// </summary>
-        public int MaximalPluginNotAvaialableTime { get; set; } = 60;
+        public int MaximalPluginNotAvaialableTime { get; set; }
     }
 }
