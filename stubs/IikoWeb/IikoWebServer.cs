@@ -79,7 +79,7 @@ namespace IikoWeb
                     var perInterval = File.Exists(ordersFile)
                         ? JsonSerializer.Deserialize<Dictionary<string, int>>(File.ReadAllText(ordersFile))
                         : new Dictionary<string, int>();
-                    var count = perInterval.Where(p => TimeSpan.TryParse(p.Key, CultureInfo.InvariantCulture, out var t) && t >= start && t < end).Sum(p => p.Value);
+                    var count = perInterval.Where(p => TimeSpan.TryParse(p.Key, CultureInfo.InvariantCulture, out var t) && t >= start && (t < end || end <= start)).Sum(p => p.Value);
                     return (200, $"{{\"error\":false,\"data\":{count}}}");
                 default:
                     return (404, "{\"error\":true,\"errorMessage\":\"Not found\"}");

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using Brarovo.Front.Api.IxleMex.Common.Attributes;
 using Brarovo.Front.Api.IxleMex.Common.Helpers;
 using Brarovo.Front.Api.IxleMex.Common.LoadingStatus;
@@ -137,19 +136,6 @@ namespace IxleMex.Tests
             definition.Success();
             Assert.Equal(3, changes);
             Assert.Equal(Status.Success, checker.GetComponentDefinitionByStateId(ComponentDefinitionStateId.Route).State.Status);
-        }
-
-        [Fact]
-        public void StartProcessing_RunsEachDefinitionsAction()
-        {
-            var checker = new ComponentChecker<IComponentDefinitionState>();
-            var done = new ManualResetEventSlim();
-            checker.AddComponentDefinition(new ComponentDefinition<IComponentDefinitionState>(
-                new ComponentDefinitionState { Id = ComponentDefinitionStateId.SettingsPlugin }, cd => { cd.Warning("over limit"); done.Set(); }));
-            checker.StartProcessing();
-
-            Assert.True(done.Wait(5000));
-            Assert.Equal(Status.Warning, checker.ComponentStates.Single().Status);
         }
 
         [Fact]

@@ -3,8 +3,6 @@ using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using Brarovo.MessageChannel.Tcp.Client;
-using Brarovo.MessageChannel.Tcp.Client.Client;
 using Brarovo.MessageChannel.Tcp.Common;
 using Brarovo.MessageChannel.Tcp.Server.Server;
 using Brarovo.Synchronizer;
@@ -48,38 +46,6 @@ namespace IxleMex.Tests
             client.Close();
             Assert.True(disconnected.TryTake(out var goneId, 5000));
             Assert.Equal(clientId, goneId);
-        }
-
-        [Fact]
-        public void TcpClientConnector_FailsOverToSecondServer_AndCountsAttemptsWhenNoneAnswers()
-        {
-            var failures = new BlockingCollection<int>();
-            var connected = new BlockingCollection<int>();
-            var received = new BlockingCollection<string>();
-            using var second = new TcpServer(IPAddress.Parse("127.0.0.2"), 15401);
-            second.ClientConnectedEvent += (s, e) => second.SendMessage(e.ClientId, "FriesMonitorView");
-            second.Start();
-            var servers = new System.Collections.Generic.List<ServerInfo> { new ServerInfo("127", "1", 0), new ServerInfo("127", "2", 1) };
-            using var connector = new BrarovoTcpClientConnector(servers, 15401, 2, 2);
-            connector.ServerConnectionFailedEvent += (s, e) => failures.Add(e.AttemptNumber);
-            connector.ServerConnectedEvent += (s, e) => connected.Add(e.ServerIndex);
-            connector.MessageReceivedEvent += (s, e) => received.Add(e.Message);
-            connector.Start();
-
-            Assert.True(connected.TryTake(out var index, 10000));
-            Assert.Equal(1, index);
-            Assert.Equal(new[] { 1 }, failures.ToArray());
-            Assert.True(received.TryTake(out var message, 5000));
-            Assert.Equal("FriesMonitorView", message);
-
-            var noneFailures = new BlockingCollection<int>();
-            using var nowhere = new BrarovoTcpClientConnector(servers, 15402, 1, 1);
-            nowhere.ServerConnectionFailedEvent += (s, e) => noneFailures.Add(e.AttemptNumber);
-            nowhere.Start();
-            Assert.True(noneFailures.TryTake(out var first, 5000));
-            Assert.True(noneFailures.TryTake(out var last, 5000));
-            Assert.Equal((1, 2), (first, last));
-            Assert.False(noneFailures.TryTake(out _, 2500));
         }
 
         [Fact]

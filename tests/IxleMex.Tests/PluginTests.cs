@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using Brarovo.Front.Api;
 using Brarovo.Front.Api.IxleMex;
+using Brarovo.Front.Api.IxleMex.Common.Enums;
 using Brarovo.Front.Api.IxleMex.Common.Helpers;
 using Brarovo.Front.Api.IxleMex.Common.LoadingStatus.Interfaces;
 using Brarovo.Front.Api.IxleMex.Common.Models;
@@ -87,37 +88,52 @@ namespace IxleMex.Tests
         [Fact]
         public void MessageProcessor_SendsPlanViews_AndScreenCommandsAndOtherTerminalsChangeThem()
         {
+            // The plugin resets the fader at the plan's opening, 00:00, and in the minute after it: begin after that.
+            while (DateTime.Now.TimeOfDay < TimeSpan.FromMinutes(2) || DateTime.Now.TimeOfDay >= new TimeSpan(23, 59, 0))
+                System.Threading.Thread.Sleep(1000);
             var config = PluginHelpers.Config(15311);
             using var processor = new MessageProcessor(new ErrorParser(config.ExceptionSettings), config, null, 21054109);
             using var screen = new ScreenClient(15311);
 
-            var view = screen.Next<FriesMonitorView>(v => v.FriesLevels.Any());
-            var slot = DateTime.ParseExact(view.CurrentInterval.Interval.Substring(0, 5), "HH:mm", null);
+            // each view is compared with the plan of its own slot: a quarter-hour may begin between two views
             var plan = IikoSalesPlanResponse.FromJson(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "FRI001.json"))).IikoSalesPlan;
-            var interval = plan.Intervals.Single(i => TimeSpan.Parse(i.StartTime) <= slot.TimeOfDay && slot.TimeOfDay < TimeSpan.Parse(i.EndTime));
-            var key = (slot.Hour < 6 ? "N" : "D") + slot.ToString("HH:mm");
-            var adjusted = plan.IikoServicePlans.Single(p => p.IntervalIndex == interval.Index).PreparationPlans.Single(p => p.ProductId == "fri-s").Values.Single(v => v.Time == key).AdjustedQuantity;
-            var perStorage = adjusted * 7m / 15m;
+            static int Round(decimal value) => (int)Math.Round(value, MidpointRounding.AwayFromZero);
+            string Key(FriesMonitorView v)
+            {
+                var slot = DateTime.ParseExact(v.CurrentInterval.Interval.Substring(0, 5), "HH:mm", null);
+                return (slot.Hour < 6 ? "N" : "D") + slot.ToString("HH:mm");
+            }
+            decimal SmallPerStorage(FriesMonitorView v)
+            {
+                var slot = TimeSpan.Parse(Key(v).Substring(1));
+                var interval = plan.Intervals.Single(i => TimeSpan.Parse(i.StartTime) <= slot && slot < TimeSpan.Parse(i.EndTime));
+                return plan.IikoServicePlans.Single(p => p.IntervalIndex == interval.Index).PreparationPlans.Single(p => p.ProductId == "fri-s").Values.Single(q => q.Time == Key(v)).AdjustedQuantity * 7m / 15m;
+            }
+
+            var view = screen.Next<FriesMonitorView>(v => v.FriesLevels.Any());
+            var key = Key(view);
             var small = view.FriesLevels.Single(l => l.Id == "fri-s");
-            Assert.Equal((int)Math.Round(perStorage * 0.5m, MidpointRounding.AwayFromZero), small.MinVal);
-            Assert.Equal((int)Math.Round(perStorage * 1.5m, MidpointRounding.AwayFromZero), small.MaxVal);
+            Assert.Equal(Round(SmallPerStorage(view) * 0.5m), small.MinVal);
+            Assert.Equal(Round(SmallPerStorage(view) * 1.5m), small.MaxVal);
             var grams = plan.FriesLevels.Values.Single(v => v.Time == key).AdjustedQuantity * 0.3333m;
             var smallBaskets = (int)Math.Floor(grams / 350 + 0.5m);
-            if (smallBaskets <= 2) Assert.Equal(smallBaskets, view.BasketsLevels.BasketsQuantity);
+            // up to MaxMode1 (2) small baskets at Low; above it the shipped plan never needs more than MaxMode2 (3) medium ones
+            Assert.Equal(smallBaskets <= 2 ? (CookingLevelsEnum.Low, smallBaskets) : (CookingLevelsEnum.Middle, (int)Math.Floor(grams / 450 + 0.5m)),
+                (view.BasketsLevels.DegreePrepared, view.BasketsLevels.BasketsQuantity));
             Assert.Equal(view.CurrentInterval.PlannedNumber, plan.Transactions[key]);
             Assert.Equal(4, view.PrevHourIntervals.Count);
             Assert.Equal(4, view.NextHourIntervals.Count);
 
+            // 4 planned guests × 1.1 still round to 4: two steps raise the guests of every slot
             screen.Send("IncrementVisitors");
-            var raised = screen.Next<FriesMonitorView>(v => v.CurrentInterval.ActualNumber != v.CurrentInterval.PlannedNumber);
-            Assert.Equal((int)Math.Round(view.CurrentInterval.PlannedNumber * 1.1m, MidpointRounding.AwayFromZero), raised.CurrentInterval.ActualNumber);
-            Assert.True(raised.FriesLevels.Single(l => l.Id == "fri-s").MaxVal >= small.MaxVal);
+            screen.Send("IncrementVisitors");
+            var raised = screen.Next<FriesMonitorView>(v => v.CurrentInterval.ActualNumber == Round(v.CurrentInterval.PlannedNumber * 1.2m));
+            Assert.True(raised.FriesLevels.Single(l => l.Id == "fri-s").MaxVal >= Round(SmallPerStorage(raised) * 1.5m));
 
             using var otherTerminal = new DataSyncManager(15312, null, IPAddress.Parse("127.255.255.255"));
             otherTerminal.StartListening();
             otherTerminal.SendPackage(new Package { DataType = DataType.FaderValue, Data = "2.0" });
-            var doubled = screen.Next<FriesMonitorView>(v => v.CurrentInterval.ActualNumber == v.CurrentInterval.PlannedNumber * 2);
-            Assert.Equal(view.CurrentInterval.PlannedNumber * 2, doubled.CurrentInterval.ActualNumber);
+            screen.Next<FriesMonitorView>(v => v.CurrentInterval.ActualNumber == v.CurrentInterval.PlannedNumber * 2);
         }
 
         [Fact]
@@ -157,7 +173,10 @@ namespace IxleMex.Tests
         {
             var config = PluginHelpers.Config(15331);
             var service = CalculatedService(config, out _);
-            service.UpdateIikoSalesPlan();
+            // the plan closes at 23:59: from 23:44 on, the update deletes the cached plan instead of storing it
+            static bool LastServingInterval() => DateTime.Now.TimeOfDay >= new TimeSpan(23, 44, 0);
+            bool lastServing;
+            do { lastServing = LastServingInterval(); service.UpdateIikoSalesPlan(); } while (lastServing != LastServingInterval());
             var noon = DateTime.Today.AddHours(12);
             Assert.False(service.GetFriesMonitorView(noon).ShowWarning);
 
@@ -166,7 +185,7 @@ namespace IxleMex.Tests
             var cached = service.GetFriesMonitorView(noon);
             Assert.True(cached.ShowWarning);
             Assert.Equal("iikoWeb недоступен, показан сохранённый план", cached.WarningMessage);
-            Assert.NotEmpty(cached.FriesLevels);
+            Assert.Equal(!lastServing, cached.FriesLevels.Any());
 
             var unknown = PluginHelpers.Config(15332);
             unknown.PluginSettings.TerminalCode = "NOPE";

@@ -61,7 +61,6 @@ namespace Brarovo.MessageChannel.Tcp.Client.EventArguments
 
     public class ServerConnectedEventArgs : EventArgs
     {
-        public int ServerIndex { get; set; }
     }
 
     public class ServerDisconnectedEventArgs : EventArgs
@@ -131,7 +130,7 @@ namespace Brarovo.MessageChannel.Tcp.Client.Client
                     channel.ConnectionFailedEvent += (s, e) => Disconnected(s, new DisconnectedEventArgs());
                     logger?.Info($"[{nameof(BrarovoTcpClientConnector)}] connected to server {server.Index}.");
                     // "connected" goes before the first message: reading starts after the handlers have run
-                    ServerConnectedEvent?.Invoke(this, new ServerConnectedEventArgs { ServerIndex = server.Index });
+                    ServerConnectedEvent?.Invoke(this, new ServerConnectedEventArgs());
                     channel.StartReading();
                     return;
                 }

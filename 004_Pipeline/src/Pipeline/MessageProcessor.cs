@@ -71,7 +71,7 @@ namespace Brarovo.Front.Api.IxleMex.Pipeline
             friesService = new FriesCalculatedService(pluginChecker, logger, config, new IikoWebDataService(config, logger), storage, errorParser, eventViewerHelper);
 
             kitchenOrdersService = new KitchenOrdersService(pluginChecker, logger, eventViewerHelper, config);
-            kitchenOrdersService.KitchenOrdersChanged += () => messages.Add(new ViewUpdateMessage());
+            kitchenOrdersService.KitchenOrdersChanged += () => Enqueue(new ViewUpdateMessage());
             kitchenOrdersService.KitchenOrdersErrorEvent += KitchenOrdersError;
 
             var nlog = NLog.LogManager.GetLogger("IxleMexPlugin.Tcp");
