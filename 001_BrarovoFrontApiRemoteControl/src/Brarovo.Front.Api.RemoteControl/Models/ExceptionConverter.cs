@@ -60,11 +60,13 @@ namespace Brarovo.Front.Api.RemoteControl.Models
             Exception result;
             try
             {
-                result = (Exception)Activator.CreateInstance(type, message);
+                result = innerException == null
+                    ? (Exception)Activator.CreateInstance(type, message)
+                    : (Exception)Activator.CreateInstance(type, message, innerException);
             }
             catch
             {
-                result = new Exception(message);
+                result = new Exception(message, innerException);
             }
 
             return result;
