@@ -75,12 +75,12 @@ namespace Brarovo.MessageChannel.Tcp.Server.Server
                 throw new ArgumentException("clientId is not set.");
             }
 
-            if (!servers.ContainsKey(clientId))
+            if (!servers.TryGetValue(clientId, out var server))
             {
                 throw new ArgumentException($"Server '{clientId}' not found.");
             }
 
-            return servers[clientId].SendMessageAsync(message);
+            return server.SendMessageAsync(message);
         }
 
         public void SendMessage(string clientId, string message)
@@ -90,12 +90,12 @@ namespace Brarovo.MessageChannel.Tcp.Server.Server
                 throw new ArgumentException("clientId is not set.");
             }
 
-            if (!servers.ContainsKey(clientId))
+            if (!servers.TryGetValue(clientId, out var server))
             {
                 throw new ArgumentException($"Server '{clientId}' not found.");
             }
 
-            servers[clientId].SendMessage(message);
+            server.SendMessage(message);
         }
 
         #endregion
@@ -195,7 +195,7 @@ namespace Brarovo.MessageChannel.Tcp.Server.Server
                 // start listener again
                 StartTcpServer(); 
             }
-            catch (ObjectDisposedException) 
+            catch (Exception e) when (e is ObjectDisposedException || e is SocketException { SocketErrorCode: SocketError.OperationAborted })
             {
                 // listener closed
                 // nothing to do
@@ -203,6 +203,9 @@ namespace Brarovo.MessageChannel.Tcp.Server.Server
             catch (Exception e)
             {
                 OnClientConnectionFailed(new ClientConnectionFailedEventArgs {Exception = e});
+
+                // wait for the next client
+                StartTcpServer();
             }
        }
 
@@ -221,6 +224,7 @@ namespace Brarovo.MessageChannel.Tcp.Server.Server
         {
             server.ClientDisconnectedEvent -= ClientDisconnectedHandler;
             server.MessageReceivedEvent -= MessageReceivedHandler;
+            server.ClientConnectionFailedEvent -= ClientConnectionFailedEventHandler;
         }
 
         #endregion
