@@ -24,6 +24,7 @@ namespace IxleMex.Tests
             public string Code { get; set; }
             public int Port { get; set; }
             public Mode Mode { get; set; }
+            public List<int> Ports { get; set; } = new List<int>();
             [IgnoreCheck]
             public bool Debug { get; set; }
         }
@@ -49,6 +50,8 @@ namespace IxleMex.Tests
     <Param name=""Code"" value=""FRI1"" />
     <Param name=""Port"" value=""15001"" />
     <Param name=""Mode"" value=""slow"" />
+    <Param name=""Ports"" type=""Int32"" value=""8001"" />
+    <Param name=""Ports"" type=""Int32"" value=""8002"" />
   </Section>
   <Section name=""Limits"">
     <Param name=""Digits"" value=""4"" />
@@ -73,6 +76,7 @@ namespace IxleMex.Tests
             Assert.Equal("FRI1", config.Station.Code);
             Assert.Equal(15001, config.Station.Port);
             Assert.Equal(Mode.Slow, config.Station.Mode);
+            Assert.Equal(new[] { 8001, 8002 }, config.Station.Ports);
             Assert.Equal("end", config.RetryText.EndAttemptGetData);
             Assert.Equal(new[] { "1001", "1002" }, config.Hidden.Select(h => h.Value));
             var check = SettingsReader.CheckAllParametersInXmlBySettings(typeof(TestConfig), xml.GetElementsByTagName("Settings").Item(0), "test.xml");

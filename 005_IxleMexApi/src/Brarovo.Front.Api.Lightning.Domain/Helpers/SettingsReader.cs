@@ -165,7 +165,7 @@ namespace Brarovo.Front.Api.Lightning.Domain.Helpers
                     var propertyParamType = propertyParam.PropertyType;
                     if (propertyParamType.Name == typeof(List<>).Name)
                     {
-                        DeserializeListObjects(propertyParam, childNodeAttributes, config);
+                        DeserializeListObjects(propertyParam, childNodeAttributes, instanceSection);
                         continue;
                     }
 
@@ -214,7 +214,7 @@ namespace Brarovo.Front.Api.Lightning.Domain.Helpers
             }
             catch (Exception)
             {
-                return Enum.GetValues(enumType).Cast<object>().FirstOrDefault();
+                return null;
             }
         }
 
@@ -223,7 +223,7 @@ namespace Brarovo.Front.Api.Lightning.Domain.Helpers
             var propertyListType = property.PropertyType.GetGenericArguments().First();
 
             object itemValue = null;
-            if (nodeAttributes.Count == 2 && propertyListType.IsSealed)
+            if (nodeAttributes.Count >= 2 && propertyListType.IsSealed)
             {
                 var valueNode = nodeAttributes["value"]?.Value;
                 if (valueNode == null) return;
