@@ -84,9 +84,13 @@ namespace IxleMex.Tests
             grouped.Number = 104;
             grouped.ExternalNumber = null;
             grouped.GroupKitchenOrderId = view.CurrentOrders[0].Id;
+            grouped.Items[0].Product.FastCode = "11A";
             pos.AddOrUpdateKitchenOrder(grouped);
             view = screen.Next<FriesOrdersView>(v => v.CurrentOrders.Count == 3);
             Assert.Equal(new[] { "101", "104", "Д8765" }, view.CurrentOrders.Select(o => o.Number));
+            Assert.Equal(new[] { true, false, false }, view.CurrentOrders.Select(o => o.IsOwnerGroup));
+            // a fast code not of digits comes after the numeric ones
+            Assert.Equal(new[] { "Картофель фри большой", "Картофель фри" }, view.CurrentOrders[1].ProductInfos.Select(p => p.Name));
 
             screen.Send("ServeCurrent not-a-guid");
             screen.Send("ServeCurrent " + view.CurrentOrders[0].Id);

@@ -8,6 +8,7 @@ using Brarovo.Front.Api.IxleMex.Common.Enums;
 using Brarovo.Front.Api.IxleMex.Common.Helpers;
 using Brarovo.Front.Api.IxleMex.Common.LoadingStatus.Interfaces;
 using Brarovo.Front.Api.IxleMex.Common.Models;
+using Brarovo.Front.Api.IxleMex.Domain.ConnectionStatus;
 using Brarovo.Front.Api.IxleMex.Domain.IikoWebModels;
 using Brarovo.Front.Api.IxleMex.Domain.Models;
 using Brarovo.Front.Api.IxleMex.Domain.Services;
@@ -68,13 +69,20 @@ namespace IxleMex.Tests
         }
 
         [Fact]
-        public void Plugin_ShutsDownWhenDisabled()
+        public void Plugin_ShutsDownWhenDisabled_AndWaitsForALiveCloudConnection()
         {
             WithSettingsFile(s => s.Replace(@"name=""PluginEnabled"" type=""Boolean"" value=""True""", @"name=""PluginEnabled"" type=""Boolean"" value=""False"""), () =>
             {
                 using var plugin = new IxleMexPlugin();
                 Assert.Equal("Autostart disabled", PluginContext.ShutdownReason);
             });
+
+            pos.PublishExternalNotification("CloudApiConnectionStatus", "Alive");
+            Assert.True(CloudApiConnectionStatus.Connected.WaitOne(0));
+            pos.PublishExternalNotification("CloudApiConnectionStatus", "Inactive");
+            Assert.False(CloudApiConnectionStatus.Connected.WaitOne(0));
+            pos.PublishExternalNotification("CloudApiConnectionStatus", "Alive");
+            Assert.True(CloudApiConnectionStatus.Connected.WaitOne(0));
         }
 
         private static FriesCalculatedService CalculatedService(FriesPluginConfig config, out IComponentChecker<IComponentDefinitionState> checker)
@@ -187,6 +195,24 @@ namespace IxleMex.Tests
             Assert.Equal("iikoWeb недоступен, показан сохранённый план", cached.WarningMessage);
             Assert.Equal(!lastServing, cached.FriesLevels.Any());
 
+            // a plan that closes after midnight (02:00) keeps its cache until 01:45, and drops it until the opening (06:00)
+            var dataFolder = Path.Combine(AppContext.BaseDirectory, "Data");
+            File.WriteAllText(Path.Combine(dataFolder, "FRILATE.json"), File.ReadAllText(Path.Combine(dataFolder, "FRI001.json"))
+                .Replace(@"""startTime"":""00:00""", @"""startTime"":""06:00""").Replace(@"""endTime"":""23:59""", @"""endTime"":""02:00"""));
+            var late = PluginHelpers.Config(15333);
+            late.PluginSettings.TerminalCode = "FRILATE";
+            var lateService = CalculatedService(late, out _);
+            static bool LateLastServing() => DateTime.Now.TimeOfDay >= new TimeSpan(1, 45, 0) && DateTime.Now.TimeOfDay < new TimeSpan(6, 0, 0);
+            do { lastServing = LateLastServing(); lateService.UpdateIikoSalesPlan(); } while (lastServing != LateLastServing());
+            late.PluginSettings.IikoWebAddress = "http://127.0.0.1:1";
+            Assert.Throws<IikoWebApiException>(() => lateService.UpdateIikoSalesPlan());
+            Assert.Equal(!lastServing, lateService.GetFriesMonitorView(noon).FriesLevels.Any());
+
+            // a database named without a folder lies in the working folder
+            var plainName = $"fries-{Guid.NewGuid():N}.db";
+            new StorageService(plainName, "FRI001").Dispose();
+            File.Delete(plainName);
+
             var unknown = PluginHelpers.Config(15332);
             unknown.PluginSettings.TerminalCode = "NOPE";
             var unknownService = CalculatedService(unknown, out _);
@@ -213,6 +239,10 @@ namespace IxleMex.Tests
             Assert.Contains(closing.GetFriesMonitorView(today.AddHours(21).AddMinutes(50)).FriesLevels, l => l.MaxVal > 0);
             Assert.All(closing.GetFriesMonitorView(today.AddHours(22).AddMinutes(10)).FriesLevels, l => Assert.Equal(0, l.MaxVal));
             Assert.All(service.GetFriesMonitorView(today.AddHours(3)).PrevHourIntervals, c => Assert.Equal("#FFFF00", c.BgColor));
+            // past orders that iikoWeb could not give are asked again
+            config.PluginSettings.IikoWebAddress = "http://127.0.0.1:1";
+            service.GetFriesMonitorView(today.AddHours(4));
+            config.PluginSettings.IikoWebAddress = $"http://127.0.0.1:{PluginHelpers.IikoWebPort}";
             var early = service.GetFriesMonitorView(today.AddHours(4)).PrevHourIntervals;
             Assert.Equal(("-25%", "#FF0000"), (early[0].Percentage, early[0].BgColor));
             Assert.Equal(("-20%", "#00FF00"), (early[1].Percentage, early[1].BgColor));

@@ -73,7 +73,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
         private void EnsureDirectoryExists(string filePath)
         {
             var directory = Path.GetDirectoryName(filePath);
-            if (!Directory.Exists(directory))
+            if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
             {
                 Directory.CreateDirectory(directory);
             }
@@ -161,7 +161,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
         /// </summary>
         public void Dispose()
         {
-            this.liteDatabase.Dispose();
+            this.liteDatabase?.Dispose();
         }
     }
 }

@@ -660,7 +660,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 
 		int GetPastOrdersCached(DateTime prevInterval, DateTime nextInterval)
 		{
-			var key = prevInterval.ToIntervalString();
+			var key = $"{prevInterval:yyyy-MM-dd} {prevInterval.ToIntervalString()}";
 
 			if (pastOrdersMap.ContainsKey(key))
 			{
@@ -675,6 +675,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 			catch (Exception ex)
 			{
 				logger.Warn($"Can not get past orders from Iiko web service. {ex}");
+				return res;
 			}
 			pastOrdersMap[key] = res;
 			return res;
@@ -868,7 +869,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 			// This method temporarily locked because it changes a Fader and this property is used
 			// in the UpdateIikoSalesPlanThread
 			// And this method is called in WorkThread
-			if (this.CurrentFader >= friesConfig.MinFader || this.CurrentFader <= friesConfig.MaxFader)
+			if (fader >= friesConfig.MinFader && fader <= friesConfig.MaxFader)
 			{
 				lock (this.syncRoot)
 				{
@@ -969,6 +970,12 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 
 			if (lastInterval != null && DateTime.TryParse(lastInterval.EndTime, out var closeTime))
 			{
+				var openTime = DateTime.Today.Add(TimeSpan.Parse(this.intervalList.First().StartTime));
+				if (closeTime < openTime && DateTime.Now >= openTime)
+				{
+					closeTime = closeTime.AddDays(1); // закрытие после полуночи
+				}
+
 				var tenMinuteBeforeClosedTime = closeTime.Subtract(TimeSpan.FromMinutes(15));
 
 				if (DateTime.Now >= tenMinuteBeforeClosedTime)

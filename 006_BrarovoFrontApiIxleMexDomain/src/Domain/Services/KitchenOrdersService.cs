@@ -222,7 +222,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
                 order.HashCode = order.CalculateHash();
             }
             lock (ordersListLock)//Тогда обновление Фрай. заказе 
-                FriesOrders.Add(order.Id, order); //при обновлении данных заказа в сессии устанавливается новый параметр свойства
+                FriesOrders[order.Id] = order; //при обновлении данных заказа в сессии устанавливается новый параметр свойства
         }
 
 
@@ -401,7 +401,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
         private void GetActualOrders()
         {
             var countErrors = 1;
-            while(countErrors < this.config.ExceptionSettings.MaxRetryGetActualOrders)
+            while(countErrors <= this.config.ExceptionSettings.MaxRetryGetActualOrders)
             {
                 try
                 {
@@ -509,9 +509,9 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 
             foreach (var order in orders)
             {//Каждый заказ
-                if (order.GroupId.HasValue && !idList.Contains(order.Id))
-                {//Заказ входит в объединенный и еще не был добавлен в список
-                    idList.Add(order.Id);//добавляем
+                if (order.GroupId.HasValue && !idList.Contains(order.GroupId.Value))
+                {//Заказ входит в объединенный, владелец еще не был добавлен в список
+                    idList.Add(order.GroupId.Value);//добавляем
                 }
             }
 
@@ -683,6 +683,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
         {
             this.balancerNotificationService?.Dispose();
             this.subscriptions?.Dispose();
+            this.cancellationSource?.Cancel();
             this.cancellationSource?.Dispose();
             this.ordersBlockingCollection?.Dispose();
         }

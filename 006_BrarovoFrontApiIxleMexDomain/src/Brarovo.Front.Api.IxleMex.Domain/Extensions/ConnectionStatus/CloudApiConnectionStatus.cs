@@ -43,6 +43,9 @@ namespace Brarovo.Front.Api.IxleMex.Domain.ConnectionStatus
                     break;
 
                 case "Inactive":
+                    Connected.Reset();
+                    break;
+
                 default:
                     throw new Exception(string.Empty);
             }

@@ -362,9 +362,9 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
                 }
             }
 
-            foreach (var childGroup in items.OrderBy(a => int.Parse(a.ParentFastCode)).GroupBy(item => int.Parse(item.ParentFastCode)))
+            foreach (var childGroup in items.OrderBy(a => FastCodeNumber(a.ParentFastCode)).GroupBy(item => item.ParentFastCode))
             {
-                sortedItems.AddRange(childGroup.OrderBy(a => int.Parse(a.FastCode)).ToList());
+                sortedItems.AddRange(childGroup.OrderBy(a => FastCodeNumber(a.FastCode)).ToList());
 
                 if (fastCodeResidue != null && fastCodeResidue.Any())
                 {
@@ -384,6 +384,9 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
                 sortedItems.AddRange(rootPosition.OrderBy(a => a.PrintTime));
             return sortedItems;
         }
+
+        // Быстрый код не из цифр - после числовых
+        private static int FastCodeNumber(string fastCode) => int.TryParse(fastCode, out var number) ? number : int.MaxValue;
 
         private static ProductSizeInfo SizeProductMapToDto(IProductSize size)
         {

@@ -83,7 +83,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services.KDSBalancerPluginServices
         /// <returns>закешированные данные для KitchenOrder</returns>
         public KitchenOrderData GetKithenOrderData(Guid orderId)
         {
-            return this.kitchenOrderData.ContainsKey(orderId) ? this.kitchenOrderData[orderId] : null;
+            return this.kitchenOrderData.TryGetValue(orderId, out var data) ? data : null;
         }
 
         /// <summary>
