@@ -54,19 +54,32 @@ namespace IxleMex.Tests
             var sendAddress = IPAddress.Parse("127.255.255.255");
             var atFirst = new BlockingCollection<Package>();
             var atSecond = new BlockingCollection<Package>();
+            var errors = new BlockingCollection<string>();
             using var first = new DataSyncManager(15201, null, sendAddress);
             using var second = new DataSyncManager(15201, null, sendAddress);
             first.PackageReceived += (s, e) => atFirst.Add(e.Package);
-            second.PackageReceived += (s, e) => atSecond.Add(e.Package);
+            second.PackageReceived += (s, e) => atSecond.Add(e.Package.Data == "fail" ? throw new InvalidOperationException("handler failed") : e.Package);
+            second.ErrorOccurred += (s, e) => errors.Add(e.Error);
             first.StartListening();
             second.StartListening();
 
+            // a failing handler is reported and the listening goes on
+            first.SendPackage(new Package { SenderName = "Fries", DataType = DataType.FaderValue, Data = "fail" });
+            Assert.True(errors.TryTake(out var error, 5000));
+            Assert.Equal("handler failed", error);
             first.SendPackage(new Package { SenderName = "Fries", DataType = DataType.FaderValue, Data = "1.2" });
 
             Assert.True(atSecond.TryTake(out var package, 5000));
             Assert.Equal(DataType.FaderValue, package.DataType);
             Assert.Equal("1.2", package.Data);
             Assert.False(atFirst.TryTake(out _, 500));
+
+            // a receiver disposed while it listens stops without an error
+            var receiver = new DataReceiver(15202);
+            receiver.ErrorOccurred += (s, e) => errors.Add(e.Error);
+            receiver.StartListening();
+            receiver.Dispose();
+            Assert.False(errors.TryTake(out _, 500));
         }
     }
 }

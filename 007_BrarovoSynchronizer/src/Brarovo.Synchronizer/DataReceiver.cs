@@ -57,8 +57,6 @@ namespace Brarovo.Synchronizer
             {
                 logger.Error(ex, "[DataReceiver::BeginReceive] Unexpected error in BeginReceive occurred.");
                 ErrorOccurred?.Invoke(this, new ErrorEventArgs {Error = ex.Message});
-
-                throw;
             }
         }
 
@@ -85,12 +83,14 @@ namespace Brarovo.Synchronizer
                 logger.Error(ex, "[DataReceiver::EndReceiveCallback] Unexpected error in EndReceiveCallback occurred.");
                 ErrorOccurred?.Invoke(this, new ErrorEventArgs {Error = ex.Message});
 
-                throw;
+                // the callback runs on the thread pool: go on listening instead of rethrowing
+                BeginReceive();
             }
         }
 
         public void Dispose()
         {
+            isCanceled = true;
             udpClient?.Close();
             udpClient?.Dispose();
         }
