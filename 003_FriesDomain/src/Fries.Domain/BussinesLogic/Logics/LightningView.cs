@@ -139,7 +139,6 @@ namespace Fries.Domain.BussinesLogic.Logics
                         win.Error.IsErrorOrders = FirstError != null && FirstError == ErrorOrders;
                         win.Error.IsErrorMonitor = FirstError != null && FirstError == ErrorMonitor;
                         window = win;
-                        return;
                     }
                     else
                         if (window is Window oldWin)
@@ -188,7 +187,6 @@ namespace Fries.Domain.BussinesLogic.Logics
                         win.Error.IsErrorOrders = FirstError != null && FirstError == ErrorOrders;
                         win.Error.IsErrorMonitor = FirstError != null && FirstError == ErrorMonitor;
                         window = win;
-                        return;
                     }
                     else
                        if (window is Window oldWin)
@@ -354,10 +352,10 @@ namespace Fries.Domain.BussinesLogic.Logics
         void GetTimeIntervalCell(FriesMonitorView model, Window w)
         { 
             w.PrevHourIntervals ??= new List<TimeIntervalCell>();
-            w.PrevHourIntervals = model.PrevHourIntervals?.ToList();
+            w.PrevHourIntervals = model.PrevHourIntervals?.ToList() ?? w.PrevHourIntervals;
 
             w.NextHourIntervals ??= new List<TimeIntervalCell>();
-            w.NextHourIntervals = model.NextHourIntervals?.ToList();
+            w.NextHourIntervals = model.NextHourIntervals?.ToList() ?? w.NextHourIntervals;
             
             w.CurrentInterval = model.CurrentInterval;
         }
