@@ -106,8 +106,14 @@ namespace Brarovo.Front.Api.IxleMex.Pipeline
 
         private int Enqueue(IMessage message)
         {
-            if (!messages.IsAddingCompleted)
+            try
+            {
                 messages.Add(message);
+            }
+            catch (InvalidOperationException)
+            {
+                // Dispose has completed adding: an event that fires meanwhile is not handled
+            }
             return messages.Count;
         }
 
