@@ -203,6 +203,8 @@ namespace IxleMex.Tests
             late.PluginSettings.TerminalCode = "FRILATE";
             var lateService = CalculatedService(late, out _);
             static bool LateLastServing() => DateTime.Now.TimeOfDay >= new TimeSpan(1, 45, 0) && DateTime.Now.TimeOfDay < new TimeSpan(6, 0, 0);
+            // the cache holds today's plan only: do not store it in the last seconds of a day
+            while (DateTime.Now.TimeOfDay > new TimeSpan(23, 59, 50)) System.Threading.Thread.Sleep(500);
             do { lastServing = LateLastServing(); lateService.UpdateIikoSalesPlan(); } while (lastServing != LateLastServing());
             late.PluginSettings.IikoWebAddress = "http://127.0.0.1:1";
             Assert.Throws<IikoWebApiException>(() => lateService.UpdateIikoSalesPlan());
