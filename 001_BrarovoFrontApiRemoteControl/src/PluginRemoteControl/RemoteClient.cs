@@ -376,13 +376,13 @@ namespace Brarovo.Front.Api.RemoteControl.Client
                         uhcGuestDecrease.DecreaseGuestNumber();
                         break;
                     case OperationType.GetLastOrderFromHistory:
-                        if (!(remoteOperations is IRemoteOperationsKvs kvsZakPane))
+                        if (!(remoteOperations is IRemoteOperationsKvs kvsLastOrder))
                         {
                             throw new NotImplementedException(
                                 $"Operation type {operationRequest.OperationType} is not implemented.");
                         }
 
-                        kvsZakPane.GetLastOrderFromHistory();
+                        kvsLastOrder.GetLastOrderFromHistory();
                         break;
                     case OperationType.ServeCurrentCell:
                         if (!(remoteOperations is IRemoteOperationsKvs kvsServeCell))
@@ -403,40 +403,40 @@ namespace Brarovo.Front.Api.RemoteControl.Client
                         kvsFirstCell.ReturnFirstCell();
                         break;
                     case OperationType.TerminalOn:
-                        if (!(remoteOperations is IRemoteOperationsKvs kvsServerCall))
+                        if (!(remoteOperations is IRemoteOperationsKvs kvsTerminalOn))
                         {
                             throw new NotImplementedException(
                                 $"Operation type {operationRequest.OperationType} is not implemented.");
                         }
 
-                        kvsServerCall.TerminalOn();
+                        kvsTerminalOn.TerminalOn();
                         break;
                     case OperationType.TerminalOff:
-                        if (!(remoteOperations is IRemoteOperationsKvs kvsServerDecall))
+                        if (!(remoteOperations is IRemoteOperationsKvs kvsTerminalOff))
                         {
                             throw new NotImplementedException(
                                 $"Operation type {operationRequest.OperationType} is not implemented.");
                         }
 
-                        kvsServerDecall.TerminalOff();
+                        kvsTerminalOff.TerminalOff();
                         break;
                     case OperationType.TouchscreenOn:
-                        if (!(remoteOperations is IRemoteOperationsKvs kvsVisible))
+                        if (!(remoteOperations is IRemoteOperationsKvs kvsTouchscreenOn))
                         {
                             throw new NotImplementedException(
                                 $"Operation type {operationRequest.OperationType} is not implemented.");
                         }
 
-                        kvsVisible.TouchscreenOn();
+                        kvsTouchscreenOn.TouchscreenOn();
                         break;
                     case OperationType.TouchscreenOff:
-                        if (!(remoteOperations is IRemoteOperationsKvs kvsInvisible))
+                        if (!(remoteOperations is IRemoteOperationsKvs kvsTouchscreenOff))
                         {
                             throw new NotImplementedException(
                                 $"Operation type {operationRequest.OperationType} is not implemented.");
                         }
 
-                        kvsInvisible.TouchscreenOff();
+                        kvsTouchscreenOff.TouchscreenOff();
                         break;
                     case OperationType.ScrollParked:
                         if (!(remoteOperations is IRemoteOperationsKvs kvsScroll))
@@ -474,26 +474,26 @@ namespace Brarovo.Front.Api.RemoteControl.Client
                         logger.Info("Start get loading data response");
                         var resultOperation = string.Empty;
 
-                        if (!int.TryParse(operationRequest.Request?.ToString(), out var serverNumber))
+                        if (!int.TryParse(operationRequest.Request?.ToString(), out var timeout))
                             throw new ArgumentException(
                                 $"Invalid argument {operationRequest.Request}. Should be a number.");
 
                         switch (remoteOperations)
                         {
                             case IRemoteOperationsKvs kvs:
-                                resultOperation = kvs.GetTerminalLoadingStatusAsync(serverNumber).Result;
+                                resultOperation = kvs.GetTerminalLoadingStatusAsync(timeout).Result;
                                 break;
                             case IRemoteOperationsZalbeTro burger:
-                                resultOperation = burger.GetTerminalLoadingStatusAsync(serverNumber).Result;
+                                resultOperation = burger.GetTerminalLoadingStatusAsync(timeout).Result;
                                 break;
                             case IRemoteOperationsUhc uhc:
-                                resultOperation = uhc.GetTerminalLoadingStatusAsync(serverNumber).Result;
+                                resultOperation = uhc.GetTerminalLoadingStatusAsync(timeout).Result;
                                 break;
                             case IRemoteOperationsMiniOrb miniOrb:
-                                resultOperation = miniOrb.GetTerminalLoadingStatusAsync(serverNumber).Result;
+                                resultOperation = miniOrb.GetTerminalLoadingStatusAsync(timeout).Result;
                                 break;
                             case IRemoteOperationsFries friesOperations:
-                                resultOperation = friesOperations.GetTerminalLoadingStatusAsync(serverNumber).Result;
+                                resultOperation = friesOperations.GetTerminalLoadingStatusAsync(timeout).Result;
                                 break;
                             default:
                                 throw new NotImplementedException(

@@ -18,7 +18,7 @@ namespace Brarovo.Front.Api.RemoteControl.Common
         public static string GetUniqueOperationName(Guid terminalId, PluginType pluginType)
         {
             var result = $"{pluginType:G}.Rmt.{terminalId:N}";
-            return result.Length > 50 ? result.Substring(0, 50) : result;
+            return result.Length > Constants.MaxOperationNameLength ? result.Substring(0, Constants.MaxOperationNameLength) : result;
         }
 
         /// <summary>
@@ -33,7 +33,7 @@ namespace Brarovo.Front.Api.RemoteControl.Common
             if (string.IsNullOrWhiteSpace(terminalCode))
                 throw new ArgumentNullException(nameof(terminalCode));
             var result = $"{pluginType:G}.{terminalCode}.Rmt.{terminalId:N}";
-            return result.Length > 50 ? result.Substring(0, 50) : result;
+            return result.Length > Constants.MaxOperationNameLength ? result.Substring(0, Constants.MaxOperationNameLength) : result;
         }
     }
 }

@@ -46,7 +46,7 @@ namespace Brarovo.Front.Api.RemoteControl.Contracts
                 case PluginType.Orb:
                     return KvsModuleId;
                 case PluginType.Uhc:
-                    return 21054109;
+                    return UhcModuleId;
                 case PluginType.Fri:
                     return FriesModuleId;
                 case PluginType.BB:
