@@ -57,7 +57,7 @@ namespace Brarovo.MessageChannel.Tcp.Server.Server
 
         public void Dispose()
         {
-            UnubscribeToReaderWriterEvents();
+            UnsubscribeFromReaderWriterEvents();
 
             tcpStreamReaderWriter?.Dispose();
             tcpClient?.Dispose();
@@ -111,7 +111,7 @@ namespace Brarovo.MessageChannel.Tcp.Server.Server
             tcpStreamReaderWriter.ConnectionFailedEvent += ConnectionFailedEventHandler;
         }
 
-        private void UnubscribeToReaderWriterEvents()
+        private void UnsubscribeFromReaderWriterEvents()
         {
             if (tcpStreamReaderWriter != null)
             {

@@ -144,13 +144,13 @@ namespace Brarovo.MessageChannel.Tcp.Server.Server
 
         #region Private methods
 
-        private void Init(IPAddress ipAddress, int prt, ILogger lgr)
+        private void Init(IPAddress ipAddress, int port, ILogger logger)
         {
             // local port
-            localPort = prt;
+            localPort = port;
 
             // logger
-            logger = lgr;
+            this.logger = logger;
 
             // listener
             listener = new TcpListener(ipAddress, localPort);
