@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
@@ -10,69 +9,6 @@ using Brarovo.MessageChannel.Tcp.Client.EventArguments;
 using Brarovo.MessageChannel.Tcp.Common;
 using Brarovo.MessageChannel.Tcp.Common.EventArguments;
 using NLog;
-
-namespace Brarovo.MessageChannel.Tcp.Client
-{
-    /// <summary>
-    /// A server to connect to: this machine's network (by the first octet of its address) with the given last octet.
-    /// </summary>
-    public class ServerInfo
-    {
-        public ServerInfo(string firstOctet, string lastOctet, int index)
-        {
-            FirstOctet = firstOctet;
-            LastOctet = lastOctet;
-            Index = index;
-        }
-
-        public string FirstOctet { get; }
-        public string LastOctet { get; }
-        public int Index { get; }
-
-        public IPAddress GetAddress()
-        {
-            var bytes = IpAddressHelper.GetServerIpAddressByFirstOctet(FirstOctet).GetAddressBytes();
-            bytes[3] = byte.Parse(LastOctet);
-            return new IPAddress(bytes);
-        }
-    }
-}
-
-namespace Brarovo.MessageChannel.Tcp.Client.Contracts
-{
-    public interface ITcpClient
-    {
-        void Start();
-        void Stop();
-        Task<TaskResult> SendMessageAsync(string message);
-        event EventHandler<ServerMessageReceivedEventArgs> MessageReceivedEvent;
-        event EventHandler<ServerConnectedEventArgs> ServerConnectedEvent;
-        event EventHandler<ServerDisconnectedEventArgs> ServerDisconnectedEvent;
-        event EventHandler<ServerConnectionFailedEventArgs> ServerConnectionFailedEvent;
-    }
-}
-
-namespace Brarovo.MessageChannel.Tcp.Client.EventArguments
-{
-    public class ServerMessageReceivedEventArgs : EventArgs
-    {
-        public string Message { get; set; }
-    }
-
-    public class ServerConnectedEventArgs : EventArgs
-    {
-    }
-
-    public class ServerDisconnectedEventArgs : EventArgs
-    {
-    }
-
-    public class ServerConnectionFailedEventArgs : EventArgs
-    {
-        public int AttemptNumber { get; set; }
-        public Exception Exception { get; set; }
-    }
-}
 
 namespace Brarovo.MessageChannel.Tcp.Client.Client
 {

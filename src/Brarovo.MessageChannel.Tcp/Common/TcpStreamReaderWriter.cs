@@ -158,20 +158,3 @@ namespace Brarovo.MessageChannel.Tcp.Common
         }
     }
 }
-
-namespace Brarovo.MessageChannel.Tcp.Common.EventArguments
-{
-    public class MessageReceivedEventArgs : EventArgs
-    {
-        public string Message { get; set; }
-    }
-
-    public class DisconnectedEventArgs : EventArgs
-    {
-    }
-
-    public class ConnectionFailedEventArgs : EventArgs
-    {
-        public Exception Exception { get; set; }
-    }
-}

@@ -1,0 +1,8 @@
+using System;
+
+namespace Brarovo.MessageChannel.Tcp.Common.EventArguments
+{
+    public class DisconnectedEventArgs : EventArgs
+    {
+    }
+}
