@@ -29,27 +29,27 @@ namespace Fries.Domain.LoadingStatus
             checker.AddComponentDefinition(settingsDefinition);
 
             // Соединение с сервером приложения
-            var connectionDefenition = new ComponentDefinition<IComponentDefinitionState>(
+            var connectionDefinition = new ComponentDefinition<IComponentDefinitionState>(
                 new ComponentDefinitionState()
                 {
                     Id = ComponentDefinitionStateId.ConnectionUI,
                     Status = Status.Waiting
                 });
-            checker.AddComponentDefinition(connectionDefenition);
+            checker.AddComponentDefinition(connectionDefinition);
 
             settingsDefinition.Changed += (state) =>
             {
                 if (state.State.Status == Status.Error)
                 {
-                    ComponentDefinitionHelper.Error(connectionDefenition, $"Не удается установить соединение с сервером приложения. Необходимо проверить конфигурационные файлы.");
+                    ComponentDefinitionHelper.Error(connectionDefinition, $"Не удается установить соединение с сервером приложения. Необходимо проверить конфигурационные файлы.");
                 }
                 else if (state.State.Status == Status.Waiting)
                 {
-                    ComponentDefinitionHelper.Waiting(connectionDefenition);
+                    ComponentDefinitionHelper.Waiting(connectionDefinition);
                 }
             };
 
-            connectionDefenition.Changed += (state) =>
+            connectionDefinition.Changed += (state) =>
             {
                 if (state.State.Status == Status.Error && state.State.Messages?.Length > 0)
                 {

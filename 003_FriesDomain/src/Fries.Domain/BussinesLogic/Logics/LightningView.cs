@@ -118,7 +118,7 @@ namespace Fries.Domain.BussinesLogic.Logics
                     win.Error.HasError = fm.Error;                    
                     win.FriesLevels = FillFriesLevels(fm).ToArray();
                     win.CookingLevel = FillCookingLevel(fm);                    
-                    GetTimeIntervalCell(fm, win);
+                    FillTimeIntervals(fm, win);
                     win.ShowWarning = fm.ShowWarning;
                     win.WarningMessage = fm.WarningMessage;
 
@@ -349,7 +349,7 @@ namespace Fries.Domain.BussinesLogic.Logics
             return TotalPositions;
         }
 
-        void GetTimeIntervalCell(FriesMonitorView model, Window w)
+        void FillTimeIntervals(FriesMonitorView model, Window w)
         { 
             w.PrevHourIntervals ??= new List<TimeIntervalCell>();
             w.PrevHourIntervals = model.PrevHourIntervals?.ToList() ?? w.PrevHourIntervals;

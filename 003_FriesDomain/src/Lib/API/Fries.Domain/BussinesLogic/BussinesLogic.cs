@@ -36,7 +36,7 @@ namespace Fries.Domain.BussinesLogic
         private readonly object checkerLocker = new object();
         private readonly IConfigs config;
         private bool isTcpClientConnected;
-        private bool isIntit;
+        private bool isInitialized;
 
         private Fries.Domain.BussinesLogic.Logics.LightningView view;
         private Fries.Domain.BussinesLogic.Logics.UserActions actions;
@@ -52,7 +52,7 @@ namespace Fries.Domain.BussinesLogic
         private readonly CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
         private readonly IErrorParser errorParser;
         private Task taskWaitingPluginConnection;
-        private bool isStoped = false;
+        private bool isStopped = false;
         public string Id { get; private set; }
 
         public event LightningFront.CommonV2.Communication.Interfaces.IAgent.AgentEventHandler Event;
@@ -115,7 +115,7 @@ namespace Fries.Domain.BussinesLogic
                     }
                     
                     
-                    SubscribeToPipeConnectorEvents();
+                    SubscribeToTcpClientEvents();
                     tcpClient.Start();
                     logger?.Info("[LightningBussinesLogic:CheckerOnChanged] tcpClient is started.");
                     taskWaitingPluginConnection = Task.Run(() =>
@@ -146,10 +146,10 @@ namespace Fries.Domain.BussinesLogic
 
         public void Start()
         {
-            if (isIntit) return;
+            if (isInitialized) return;
             view = new Logics.LightningView(checker, Event, eventViewerHelper, config, errorParser);
             actions = new Logics.UserActions(view, inputDevicesSettings);
-            isIntit = true;
+            isInitialized = true;
             checker.StartProcessing();
         }
 
@@ -182,16 +182,16 @@ namespace Fries.Domain.BussinesLogic
         {
             try
             {
-                if (isStoped)
+                if (isStopped)
                 {
                     return;
                 }
-                isStoped = true;
+                isStopped = true;
                 if (checker != null)
                 {
                     checker.Changed -= CheckerOnChanged;
                 }
-                UnsubscribeToPipeConnectorEvents();
+                UnsubscribeFromTcpClientEvents();
                 tcpClient?.Stop();
                 cancellationTokenSource?.Cancel();
                 logger?.Info("[BusinessLogicService:Stop] TcpClient is stopped.");
@@ -289,7 +289,7 @@ namespace Fries.Domain.BussinesLogic
         /// <summary>
         /// Подключается к событиям канала связи.
         /// </summary>
-        private void SubscribeToPipeConnectorEvents()
+        private void SubscribeToTcpClientEvents()
         {
             tcpClient.MessageReceivedEvent += MessageReceivedEventHandler;
             tcpClient.ServerConnectedEvent += ServerConnectedEventHandler;
@@ -300,7 +300,7 @@ namespace Fries.Domain.BussinesLogic
         /// <summary>
         /// Отключается от событий канала связи.
         /// </summary>
-        private void UnsubscribeToPipeConnectorEvents()
+        private void UnsubscribeFromTcpClientEvents()
         {
             if (tcpClient == null)
                 return;
