@@ -2,16 +2,6 @@ using System;
 using Fries.Domain.Interfaces.Inputs;
 using LightningFront.CommonV2.Communication.Interfaces.Inputs;
 
-namespace Fries.Domain.Interfaces.Inputs
-{
-    /// <summary>
-    /// Экран закрывается: агент останавливается
-    /// </summary>
-    public interface IGraphicClosing : IInput
-    {
-    }
-}
-
 namespace Fries.Domain.BussinesLogic.Inputs
 {
     /// <summary>
