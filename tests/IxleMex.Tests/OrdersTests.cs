@@ -37,7 +37,7 @@ namespace IxleMex.Tests
         {
             var actions = new ComponentDefinitionActions(config, new FriesLogger("test"), null, new ErrorParser(config.ExceptionSettings));
             var checker = new ComponentChecker<IComponentDefinitionState>();
-            checker.AddComponentDefinition(new ComponentDefinition<IComponentDefinitionState>(new ComponentDefinitionState { Id = ComponentDefinitionStateId.Route }, actions.RouteAcion));
+            checker.AddComponentDefinition(new ComponentDefinition<IComponentDefinitionState>(new ComponentDefinitionState { Id = ComponentDefinitionStateId.Route }, actions.RouteAction));
             checker.StartProcessing();
             var deadline = DateTime.Now.AddSeconds(10);
             Status status;

@@ -71,7 +71,7 @@ namespace Brarovo.Front.Api.IxleMex.LoadingStatus
             }
         }
 
-		public void RouteAcion(IComponentDefinition<IComponentDefinitionState> cd)
+		public void RouteAction(IComponentDefinition<IComponentDefinitionState> cd)
         {
             var errorHide = "Плагин роутинга недоступен.";
             var delay = 1000;
@@ -107,9 +107,9 @@ namespace Brarovo.Front.Api.IxleMex.LoadingStatus
                 {
                     status = balancerService.GetTerminalStatus();
                 }
-                catch (Exception error_)
+                catch (Exception e)
                 {
-                    error = error_;
+                    error = e;
                 }
 
 

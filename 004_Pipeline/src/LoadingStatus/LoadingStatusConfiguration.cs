@@ -42,7 +42,7 @@ namespace Brarovo.Front.Api.IxleMex.LoadingStatus
             var actions = new ComponentDefinitionActions(settings, logger, eventViewerHelper, errorParser);
             
             // RouteServer
-            var cd = new ComponentDefinition<IComponentDefinitionState>(new ComponentDefinitionState { Id = ComponentDefinitionStateId.Route }, actions.RouteAcion);
+            var cd = new ComponentDefinition<IComponentDefinitionState>(new ComponentDefinitionState { Id = ComponentDefinitionStateId.Route }, actions.RouteAction);
             checker.AddComponentDefinition(cd);
             
             // HQ

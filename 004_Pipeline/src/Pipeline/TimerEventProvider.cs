@@ -34,7 +34,7 @@ namespace Brarovo.Front.Api.IxleMex.Pipeline
 
         public void Pause()
         {
-            timer?.Change(-1, -1);
+            timer?.Change(Timeout.Infinite, Timeout.Infinite);
         }
 
         public void Resume()
@@ -68,7 +68,7 @@ namespace Brarovo.Front.Api.IxleMex.Pipeline
 
         private int ToMilliseconds(int seconds)
         {
-            return Convert.ToInt32(seconds * 1000);
+            return seconds * 1000;
         }
 
         private int ToSeconds(int milliseconds)
@@ -76,7 +76,7 @@ namespace Brarovo.Front.Api.IxleMex.Pipeline
             if (milliseconds < 1000)
                 return 0;
 
-            return Convert.ToInt32(milliseconds / 1000);
+            return milliseconds / 1000;
         }
     }
 }

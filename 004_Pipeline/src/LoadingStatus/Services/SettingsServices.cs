@@ -38,22 +38,22 @@ namespace Brarovo.Front.Api.IxleMex.LoadingStatus.Services
 
                         if (errorInfo.Errors.Count > 1)
                         {
-                            var warnings = errorInfo.Errors.Where(e => e.Type == SettingsErrorInfo.TypeError.ValueIsNotCorrect);
-                            if (warnings.Any())
+                            var invalidValues = errorInfo.Errors.Where(e => e.Type == SettingsErrorInfo.TypeError.ValueIsNotCorrect);
+                            if (invalidValues.Any())
                             {
-                                if (warnings.Count() > 1)
+                                if (invalidValues.Count() > 1)
                                     status.ErrorMessages.Add($@"Некорректное значение нескольких параметров в файле конфигурации {FriesPluginConfig.PluginConfigFileName}");
                                 else
-                                    status.ErrorMessages.Add(warnings.First().Message);
+                                    status.ErrorMessages.Add(invalidValues.First().Message);
                             }
 
-                            var exceptions = errorInfo.Errors.Where(e => e.Type == SettingsErrorInfo.TypeError.ParamIsNotFound);
-                            if (exceptions.Any())
+                            var notFoundParameters = errorInfo.Errors.Where(e => e.Type == SettingsErrorInfo.TypeError.ParamIsNotFound);
+                            if (notFoundParameters.Any())
                             {
-                                if (exceptions.Count() > 1)
+                                if (notFoundParameters.Count() > 1)
                                     status.ErrorMessages.Add($@"Не найдено несколько параметров в файле конфигурации {FriesPluginConfig.PluginConfigFileName}");
                                 else
-                                    status.ErrorMessages.Add(exceptions.First().Message);
+                                    status.ErrorMessages.Add(notFoundParameters.First().Message);
                             }
 
                         }
@@ -63,12 +63,12 @@ namespace Brarovo.Front.Api.IxleMex.LoadingStatus.Services
                         }
 
                         // warnings
-                        var sWarnings = errorInfo.Warnings.Select(warn => warn.Message);
+                        var warningMessages = errorInfo.Warnings.Select(warn => warn.Message);
                         var isWarningsHandled = false;
-                        if (sWarnings.Any() && errorInfo.Errors.Any())
+                        if (warningMessages.Any() && errorInfo.Errors.Any())
                         {
                             isWarningsHandled = true;
-                            status.ErrorMessages.AddRange(sWarnings);
+                            status.ErrorMessages.AddRange(warningMessages);
 
                             errorInfo.Warnings.ForEach(warning =>
                             {
@@ -76,11 +76,11 @@ namespace Brarovo.Front.Api.IxleMex.LoadingStatus.Services
                             });
                         }
 
-                        if (!isWarningsHandled && sWarnings.Any())
+                        if (!isWarningsHandled && warningMessages.Any())
                         {
                             status.IsValide = true;
                             status.IsWarning = true;
-                            status.WarningMessages.AddRange(sWarnings);
+                            status.WarningMessages.AddRange(warningMessages);
 
                             return status;
                         }
