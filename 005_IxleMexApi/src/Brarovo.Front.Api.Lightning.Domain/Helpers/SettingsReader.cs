@@ -93,15 +93,15 @@ namespace Brarovo.Front.Api.Lightning.Domain.Helpers
 
                 // Пример: "PollingDelayInMs" value = "<Param name="PollingDelayInMs" type="Decimal" value="100" />" 
                 case "Decimal":
-                    if (decimal.TryParse(attributeValue.ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out var decimalStr))
+                    if (decimal.TryParse(attributeValue.ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out var decimalValue))
                     {
-                        nodeValue = decimalStr;
+                        nodeValue = decimalValue;
                     }
                     break;
                 case "Double":
-                    if (double.TryParse(attributeValue.ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out var doubleStr))
+                    if (double.TryParse(attributeValue.ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out var doubleValue))
                     {
-                        nodeValue = doubleStr;
+                        nodeValue = doubleValue;
                     }
                     break;
                 default:
@@ -332,7 +332,7 @@ namespace Brarovo.Front.Api.Lightning.Domain.Helpers
 
                         if (valueParam is int intParam)
                         {
-                            var maxValueAttr = property.GetCustomAttribute(typeof(IntMaxValueAttribute), false) as IntMaxValueAttribute;
+                            var maxValueAttr = property.GetCustomAttribute<IntMaxValueAttribute>(false);
                             if (maxValueAttr != null && intParam > maxValueAttr.MaxCount)
                             {
                                 settingsErrors.Warnings.Add(new SettingsErrorInfo.ErrorInfo
@@ -346,7 +346,7 @@ namespace Brarovo.Front.Api.Lightning.Domain.Helpers
 
                         if (valueParam is string strParam)
                         {
-                            var maxLengthAttr = property.GetCustomAttribute(typeof(StringMaxLengthAttribute), false) as StringMaxLengthAttribute;
+                            var maxLengthAttr = property.GetCustomAttribute<StringMaxLengthAttribute>(false);
                             if (maxLengthAttr != null && strParam.Length > maxLengthAttr.MaxLength)
                             {
                                 settingsErrors.Warnings.Add(new SettingsErrorInfo.ErrorInfo
@@ -359,19 +359,19 @@ namespace Brarovo.Front.Api.Lightning.Domain.Helpers
                         }
                     }
 
-                    if (param.Childrens.Count > 0)
+                    if (param.Children.Count > 0)
                     {
-                        var childrenErrors = ExistsParamsOfTypeInXml(property.PropertyType, param.Childrens, filename);
+                        var childrenErrors = ExistsParamsOfTypeInXml(property.PropertyType, param.Children, filename);
                         settingsErrors.Errors.AddRange(childrenErrors.Errors);
                         settingsErrors.Warnings.AddRange(childrenErrors.Warnings);
                     }
                 }
                 else if (property != null && property.PropertyType.Name == typeof(List<>).Name)
                 {
-                    var maxLengthAttr = property.GetCustomAttribute(typeof(StringMaxLengthAttribute), false) as StringMaxLengthAttribute;
+                    var maxLengthAttr = property.GetCustomAttribute<StringMaxLengthAttribute>(false);
                     if (maxLengthAttr != null)
                     {
-                        foreach (var child in param.Childrens)
+                        foreach (var child in param.Children)
                         {
                             if (child.IsParam && child.Value.Length > maxLengthAttr.MaxLength)
                             {
@@ -417,7 +417,7 @@ namespace Brarovo.Front.Api.Lightning.Domain.Helpers
                         var child = GetAllParamFromXml((XmlNode)childrenNode);
                         if (child != null)
                         {
-                            param.Childrens.Add(child);
+                            param.Children.Add(child);
                         }
                     }
                 }
@@ -431,7 +431,7 @@ namespace Brarovo.Front.Api.Lightning.Domain.Helpers
             public bool IsParam = false;
             public string Name = string.Empty;
             public string Value = string.Empty;
-            public List<Param> Childrens = new List<Param>();
+            public List<Param> Children = new List<Param>();
         }
     }
 }

@@ -35,8 +35,7 @@ namespace Brarovo.Front.Api.IxleMex.Common.LoadingStatus.Helpers
                     {
                         for (var i = 0; i < messages.Length; i++)
                         {
-                            var msg = messages[i];
-                            if (stateCd.Messages[i] != msg)
+                            if (stateCd.Messages[i] != messages[i])
                             {
                                 isChanged = true;
                                 break;

@@ -15,24 +15,22 @@ namespace Brarovo.Front.Api.IxleMex.Common.LoadingStatus.Helpers
         public static PluginStatus FillPluginStatus(IComponentDefinitionState[] componentStates)
         {
             PluginStatus result = null;
-            int compStatesCount = componentStates.Length;
-            if (compStatesCount > 0)
+            if (componentStates.Length > 0)
             {
                 result = new PluginStatus();
                 List<ComponentStatus> componentStatuses = new List<ComponentStatus>();
                 foreach (var compState in componentStates)
                 {
-                    var status = FillComponentStatus(compState);
-                    componentStatuses.Add(status);
+                    componentStatuses.Add(FillComponentStatus(compState));
                 }
                 result.ComponentStatuses = componentStatuses.ToArray();
             }
             return result;
         }
 
-        public static ComponentStatus FillComponentStatus(IComponentDefinitionState componentStates)
+        public static ComponentStatus FillComponentStatus(IComponentDefinitionState componentState)
         {
-            return new ComponentStatus(componentStates);
+            return new ComponentStatus(componentState);
         }
     }
 }
