@@ -2,37 +2,6 @@ using System;
 using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
-using NLog;
-
-namespace Brarovo.Common.Config
-{
-    public static class Config
-    {
-        /// <summary>Папка Par рядом с программой: настройки экранов лежат в Par/&lt;экран&gt;/.</summary>
-        public static string PathToPar { get; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Par");
-    }
-}
-
-namespace Brarovo.Common.Logging
-{
-    public class Log
-    {
-        public Log() : this("LightningFront")
-        {
-        }
-
-        public Log(string name)
-        {
-            CurrentLogger = LogManager.GetLogger(name);
-        }
-
-        public ILogger CurrentLogger { get; }
-
-        public void Info(string message) => CurrentLogger.Info(message);
-
-        public void Error(string message) => CurrentLogger.Error(message);
-    }
-}
 
 namespace Brarovo.Common.Helpers
 {
