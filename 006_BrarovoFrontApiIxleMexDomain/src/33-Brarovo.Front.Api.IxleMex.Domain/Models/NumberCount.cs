@@ -1,6 +1,7 @@
 namespace Brarovo.Front.Api.IxleMex.Domain.Models
 {
     using System.Collections.Generic;
+    using Brarovo.Front.Api.IxleMex.Common;
     using Brarovo.Front.Api.IxleMex.Common.Attributes;
 
     /// <summary>
@@ -11,25 +12,25 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Models
         /// <summary>
         /// Номер следующего заказа
         /// </summary>
-        [IntMaxValue(4)]
+        [IntMaxValue(Constants.DefaultSettingsValues.DefaultExternalNumberCount)]
         public int ExternalNumberCount { get; set; }
 
         /// <summary>
         /// Номер следующего заказа, созданного Front
         /// </summary>
-        [IntMaxValue(4)]
+        [IntMaxValue(Constants.DefaultSettingsValues.DefaultExternalNumberCountMOP)]
         public int ExternalNumberCountMOP { get; set; }
 
         /// <summary>
         /// Номер следующего внутреннего заказа
         /// </summary>
-        [IntMaxValue(4)]
+        [IntMaxValue(Constants.DefaultSettingsValues.DefaultInternalNumberCount)]
         public int InternalNumberCount { get; set; }
 
         /// <summary>
         /// Префиксы доставок
         /// </summary>
-        [StringMaxLength(2)]
+        [StringMaxLength(Constants.DefaultSettingsValues.DefaultDeliveryPrefixMaxLength)]
         public List<DeliveryPrefix> DeliveryPrefix { get; set; } = new List<DeliveryPrefix>();
     }
 }

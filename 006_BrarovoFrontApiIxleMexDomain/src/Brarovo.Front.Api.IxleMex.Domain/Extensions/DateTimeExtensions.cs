@@ -1,4 +1,5 @@
 using System;
+using Brarovo.Front.Api.IxleMex.Common;
 
 namespace Brarovo.Front.Api.IxleMex.Domain.Extensions
 {
@@ -8,7 +9,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Extensions
         public static string ToStartIntervalString(this DateTime dateTime)
         {
             var hour = dateTime.Hour.ToString("D2");
-            var minuteString = ((dateTime.Minute / 15) * 15).ToString("D2");
+            var minuteString = ((dateTime.Minute / Constants.PeriodIntervalInMinutes) * Constants.PeriodIntervalInMinutes).ToString("D2");
             return hour + ":" + minuteString;
         }
 
@@ -27,18 +28,18 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Extensions
 
         public static DateTime ToStartInterval(this DateTime dateTime)
         {
-            int minuteString = (dateTime.Minute / 15) * 15;
-            return new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, dateTime.Hour, minuteString, 0);
+            int minute = (dateTime.Minute / Constants.PeriodIntervalInMinutes) * Constants.PeriodIntervalInMinutes;
+            return new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, dateTime.Hour, minute, 0);
         }
 
         public static DateTime GetPrevInterval(this DateTime interval)
         {
-            return interval.AddMinutes(-15);
+            return interval.AddMinutes(-Constants.PeriodIntervalInMinutes);
         }
 
         public static DateTime GetNextInterval(this DateTime interval)
         {
-            return interval.AddMinutes(15);
+            return interval.AddMinutes(Constants.PeriodIntervalInMinutes);
         }
     }
 }

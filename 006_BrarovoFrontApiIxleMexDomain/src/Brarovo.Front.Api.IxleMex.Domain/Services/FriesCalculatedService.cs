@@ -5,6 +5,7 @@ using System.Linq;
 using LoadingStatus.Checker;
 using LoadingStatus.Helpers.Enums;
 
+using Brarovo.Front.Api.IxleMex.Common;
 using Brarovo.Front.Api.IxleMex.Common.Enums;
 using Brarovo.Front.Api.IxleMex.Common.Interfaces;
 using Brarovo.Front.Api.IxleMex.Common.LoadingStatus.Enums;
@@ -12,6 +13,7 @@ using Brarovo.Front.Api.IxleMex.Common.LoadingStatus.Helpers;
 using Brarovo.Front.Api.IxleMex.Common.LoadingStatus.Interfaces;
 using Brarovo.Front.Api.IxleMex.Common.Models;
 using Brarovo.Front.Api.IxleMex.Domain.Contracts;
+using Brarovo.Front.Api.IxleMex.Domain.Enums;
 using Brarovo.Front.Api.IxleMex.Domain.Extensions;
 using Brarovo.Front.Api.IxleMex.Domain.Helpers;
 using Brarovo.Front.Api.IxleMex.Domain.IikoWebModels;
@@ -64,8 +66,8 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 
 			if (repo == null || string.IsNullOrEmpty(friesConfig.PluginSettings.TerminalCode))
 			{
-				var componentDefinitionStateId = CheckerHelper.GetComponentDefinitionByStateId(this.pluginChecker, ComponentDefinitionStateId.iikoWeb);
-				ComponentDefinitionHelper.Error(componentDefinitionStateId, "Данные с iikoWeb не доступны.");
+				var wsComponent = CheckerHelper.GetComponentDefinitionByStateId(this.pluginChecker, ComponentDefinitionStateId.iikoWeb);
+				ComponentDefinitionHelper.Error(wsComponent, "Данные с iikoWeb не доступны.");
 			}
 
 			automaticTime = new TimeSpan(0, 0, friesConfig.SwitchMenu.AutomaticTime);
@@ -98,13 +100,13 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 			return BuildView(currentTime);
 		}
 
-		List<LevelFriesData> CalculateFriesLevel(IikoWebModels.IikoServicePlan currentServicePlan, DateTime currentTimeSpan)
+		List<LevelFriesData> CalculateFriesLevel(IikoWebModels.IikoServicePlan currentServicePlan, DateTime currentTime)
 		{
-			var fries = IikoSalesPlanToLevelFriesData(currentServicePlan, currentTimeSpan);
+			var fries = IikoSalesPlanToLevelFriesData(currentServicePlan, currentTime);
 
 			fries.ForEach(item =>
 			{
-				var quantity = item.AdjustedQuantity * item.StorageTimeMinutes / 15m * CurrentFader;
+				var quantity = item.AdjustedQuantity * item.StorageTimeMinutes / Constants.PeriodIntervalInMinutes * CurrentFader;
 
 				item.MinVal = (quantity * friesConfig.FriSettings.MinInTray).RoundBy(item.Rounding);
 				item.MaxVal = (quantity * friesConfig.FriSettings.MaxInTray).RoundBy(item.Rounding);
@@ -115,49 +117,49 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 			return fries;
 		}
 
-		List<LevelFriesData> IikoSalesPlanToLevelFriesData(IikoServicePlan currentServicePlan, DateTime currentTimeSpan)
+		List<LevelFriesData> IikoSalesPlanToLevelFriesData(IikoServicePlan currentServicePlan, DateTime currentTime)
 		{
 			var intervalIndex = currentServicePlan.IntervalIndex;
-			var curentSpan = currentTimeSpan.ToIikoDnTimeString();
-			var curentPlans = GetActualProductIdForInterval(currentServicePlan, curentSpan);
+			var currentPeriod = currentTime.ToIikoDnTimeString();
+			var currentPlans = GetActualProductIdForInterval(currentServicePlan, currentPeriod);
 
-			var productIds = curentPlans.Select(p => p.ProductId).ToList();
+			var productIds = currentPlans.Select(p => p.ProductId).ToList();
 
 			return salesPlan.ProductItems.Where(i => productIds.Contains(i.ProductId) && i.ServeIntervals.Contains(intervalIndex)).Select(p => new LevelFriesData
 			{
 				Id = p.ProductId,
 				Name = p.Name,
-				StorageTimeMinutes = (decimal)p.StorageTimeMinutes,
-				MaxInTray = (decimal)p.MaxInTray,
-				MinInTray = (decimal)p.MinInTray,
+				StorageTimeMinutes = p.StorageTimeMinutes,
+				MaxInTray = p.MaxInTray,
+				MinInTray = p.MinInTray,
 				TextColor = p.TextColor,
 				BgColor = p.BgColor,
 				Rounding = p.Rounding,
-				AdjustedQuantity = (decimal)GetPreparedPlan(curentPlans, p.ProductId, curentSpan).GetValueOrDefault()
+				AdjustedQuantity = GetPreparedPlan(currentPlans, p.ProductId, currentPeriod).GetValueOrDefault()
 			}).ToList();
 		}
 
-		List<PreparationPlan> GetActualProductIdForInterval(IikoServicePlan currentServicePlan, string currentSpan)
+		List<PreparationPlan> GetActualProductIdForInterval(IikoServicePlan currentServicePlan, string currentPeriod)
 		{
-			return currentServicePlan.PreparationPlans.Where(p => p.Values.Any(t => t.Time == currentSpan)).ToList();
+			return currentServicePlan.PreparationPlans.Where(p => p.Values.Any(t => t.Time == currentPeriod)).ToList();
 		}
 
-		int? GetPreparedPlan(List<PreparationPlan> currentPlans, string productId, string curentTimeSpan)
+		int? GetPreparedPlan(List<PreparationPlan> currentPlans, string productId, string currentPeriod)
 		{
-			var matchedPeriod = currentPlans.Where(p => p.ProductId == productId).Select(v => v.Values.FirstOrDefault(i => i.Time == curentTimeSpan)).FirstOrDefault();
+			var matchedPeriod = currentPlans.Where(p => p.ProductId == productId).Select(v => v.Values.FirstOrDefault(i => i.Time == currentPeriod)).FirstOrDefault();
 
 			if (matchedPeriod == null)
 			{
-				logger.Warn("Not found period " + curentTimeSpan + " for product " + productId);
+				logger.Warn("Not found period " + currentPeriod + " for product " + productId);
 				return null;
 			}
 
 			return matchedPeriod.AdjustedQuantity;
 		}
 
-		private BasketsLevel CalculateBaskets(IikoFriesLevels levels, DateTime currentTimeSpan)
+		private BasketsLevel CalculateBaskets(IikoFriesLevels levels, DateTime currentTime)
 		{
-			var currentPeriod = currentTimeSpan.ToIikoDnTimeString();
+			var currentPeriod = currentTime.ToIikoDnTimeString();
 			var matchedPeriod = levels?.Values?.Where(p => p.Time == currentPeriod).ToList();
 
 			if (matchedPeriod != null && !matchedPeriod.Any())
@@ -198,9 +200,9 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 
 			this.SerializeWithLog(levelsLogs, "Сalculated baskets result");
 
-			numSmall = (decimal)numSmall.RoundToNearestIntHalfUp();
-			numMed = (decimal)numMed.RoundToNearestIntHalfUp();
-			numLarge = (decimal)numLarge.RoundToNearestIntHalfUp();
+			numSmall = numSmall.RoundToNearestIntHalfUp();
+			numMed = numMed.RoundToNearestIntHalfUp();
+			numLarge = numLarge.RoundToNearestIntHalfUp();
 
 			var result = new { numSmall, numMed, numLarge };
 			this.SerializeWithLog(result, "Rounded size values");
@@ -245,8 +247,8 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 					CachedSalesPlanIsSet = false;
 					UpdateData();
 					UpdateServicePlanInCache(salesPlan);
-					var componentDefinitionStateId = CheckerHelper.GetComponentDefinitionByStateId(pluginChecker, ComponentDefinitionStateId.iikoWeb);
-					ComponentDefinitionHelper.Success(componentDefinitionStateId);
+					var wsComponent = CheckerHelper.GetComponentDefinitionByStateId(pluginChecker, ComponentDefinitionStateId.iikoWeb);
+					ComponentDefinitionHelper.Success(wsComponent);
 				}
 				catch (CloudApi.Client.HttpUnsuccessfulStatusCodeException httpEx)
 				{
@@ -414,7 +416,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 				basketInfo = CalculateBaskets(salesPlan?.FriesLevels, currentInterval);
 			}
 
-			var view = new FriesMonitorView
+			return new FriesMonitorView
 			{
 				FriesLevels = ToFriesLevels(friesLevelsData),
 				CurrentInterval = GetCurrentIntervalVisitors(currentInterval, this.CurrentFader),
@@ -424,7 +426,6 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 				ShowWarning = this.HasWarning(),
 				WarningMessage = this.GetWarningMessage()
 			};
-			return view;
 		}
 
 		public bool HasWarning()
@@ -520,9 +521,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 		DateTime GetLastActiveIntervalTime()
 		{
 			var time = DateTime.Parse(salesPlan.Intervals.OrderBy(interval => interval.Index).Last().EndTime);
-			var result = time.Subtract(TimeSpan.FromMinutes(15));
-
-			return result;
+			return time.Subtract(TimeSpan.FromMinutes(Constants.PeriodIntervalInMinutes));
 		}
 
 		List<FriesLevel> ToFriesLevels(List<LevelFriesData> levelFriesData)
@@ -595,18 +594,18 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 		{
 			const int intervalCount = 4;
 			var timeIntervalCells = new List<TimeIntervalCell>();
-			var startInterval = currentInterval.AddMinutes(+15);
+			var startInterval = currentInterval.AddMinutes(Constants.PeriodIntervalInMinutes);
 
 			for (var i = 0; i < intervalCount; i++)
 			{
 				var currentIntervalString = startInterval.ToIntervalString();
-				var endInterval = startInterval.AddMinutes(+15);
+				var endInterval = startInterval.AddMinutes(Constants.PeriodIntervalInMinutes);
 				var cell = new TimeIntervalCell
 				{
 					SortIndex = i,
 					Interval = $"{currentIntervalString} - {endInterval.ToIntervalString()}",
-					TextColor = "#FFFFFF",
-					BgColor = "#0000FF"
+					TextColor = BackgroundColors.WhiteColor,
+					BgColor = BackgroundColors.BlueColor
 				};
 				if (guestsPlanMap.ContainsKey(currentIntervalString))
 				{
@@ -629,12 +628,12 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 			for (var i = 0; i < intervalCount; i++)
 			{
 				var currentIntervalString = startInterval.ToIntervalString();
-				var endInterval = startInterval.AddMinutes(+15);
+				var endInterval = startInterval.AddMinutes(Constants.PeriodIntervalInMinutes);
 				var cell = new TimeIntervalCell
 				{
 					SortIndex = i,
 					Interval = $"{currentIntervalString} - {endInterval.ToIntervalString()}",
-					TextColor = "#000000"
+					TextColor = BackgroundColors.BlackColor
 				};
 				if (guestsPlanMap.ContainsKey(currentIntervalString))
 				{
@@ -648,7 +647,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 				}
 				else
 				{
-					cell.BgColor = "#00FF00"; // Зеленый фон для интервалов, не входящих в план. Считаем, что гостей не было.
+					cell.BgColor = BackgroundColors.GreenColor; // Зеленый фон для интервалов, не входящих в план. Считаем, что гостей не было.
 				}
 
 				startInterval = endInterval;
@@ -706,7 +705,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 		TimeIntervalCell GetCurrentIntervalVisitors(DateTime currentInterval, decimal fader)
 		{
 			var intervalString = currentInterval.ToIntervalString();
-			var endInterval = currentInterval.AddMinutes(+15);
+			var endInterval = currentInterval.AddMinutes(Constants.PeriodIntervalInMinutes);
 			var cell = new TimeIntervalCell
 			{
 				Interval = $"{intervalString} - {endInterval.ToIntervalString()}"
@@ -730,8 +729,8 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 				}
 			}
 
-			cell.BgColor = "#FFFFFF";
-			cell.TextColor = "#000000";
+			cell.BgColor = BackgroundColors.WhiteColor;
+			cell.TextColor = BackgroundColors.BlackColor;
 
 			return cell;
 		}
@@ -769,27 +768,25 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 		{
 			if (plannedNumber == 0) return null;
 
-			var result = (int)decimal.Round((actualNumber - plannedNumber) / (decimal)plannedNumber * 100, MidpointRounding.AwayFromZero);
-
-			return result;
+			return (int)decimal.Round((actualNumber - plannedNumber) / (decimal)plannedNumber * 100, MidpointRounding.AwayFromZero);
 		}
 
 		string GetPrevIntervalBackgroundColor(int? percent, bool factMoreThanPlan, int percentageThreshold)
 		{
 			if (!percent.HasValue)
 			{
-				return factMoreThanPlan ? "#FFFF00" : "#00FF00";
+				return factMoreThanPlan ? BackgroundColors.YellowColor : BackgroundColors.GreenColor;
 			}
 			if (percent > percentageThreshold)
 			{
-				return "#FFFF00";
+				return BackgroundColors.YellowColor;
 			}
 			if (percent < -percentageThreshold)
 			{
-				return "#FF0000";
+				return BackgroundColors.RedColor;
 			}
 
-			return "#00FF00";
+			return BackgroundColors.GreenColor;
 		}
 
 		public bool SetNextServicePlan(DateTime currentTime)
@@ -934,9 +931,9 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 			}
 		}
 
-		void ResetFader(DateTime curent)
+		void ResetFader(DateTime current)
 		{
-			var time = curent.TimeOfDay;
+			var time = current.TimeOfDay;
 			if (time.Hours == this.FaderResetTime.Hours)
 			{
 				if (Math.Abs(time.Minutes - this.FaderResetTime.Minutes) <= 1)
@@ -948,8 +945,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 
 		void SerializeWithLog<T>(T toJsonConvert, string beginMessage) where T : class
 		{
-			string result = SerializeHelper.SerializeWithNewLine(toJsonConvert);
-			logger.Info(beginMessage + ": " + result);
+			logger.Info(beginMessage + ": " + SerializeHelper.SerializeWithNewLine(toJsonConvert));
 		}
 
 		void UpdateServicePlanInCache(IikoSalesPlan salesPlan)
@@ -976,9 +972,9 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
 					closeTime = closeTime.AddDays(1); // закрытие после полуночи
 				}
 
-				var tenMinuteBeforeClosedTime = closeTime.Subtract(TimeSpan.FromMinutes(15));
+				var lastIntervalStartTime = closeTime.Subtract(TimeSpan.FromMinutes(Constants.PeriodIntervalInMinutes));
 
-				if (DateTime.Now >= tenMinuteBeforeClosedTime)
+				if (DateTime.Now >= lastIntervalStartTime)
 				{
 					return true;
 				}
