@@ -6,6 +6,7 @@ using Brarovo.Front.Api.Data.Assortment;
 using Brarovo.Front.Api.Data.Common;
 using Brarovo.Front.Api.Data.Kitchen;
 using Brarovo.Front.Api.Data.Organization;
+using Brarovo.Front.Api.IxleMex.Common;
 using Brarovo.Front.Api.IxleMex.Domain.Contracts;
 using Brarovo.Front.Api.IxleMex.Domain.Helpers;
 using Brarovo.Front.Api.IxleMex.Domain.Models;
@@ -24,9 +25,9 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
         {
             this.config = config;
             this.balancerNotificationService = balancerNotificationService;
-            this.externalNumberCount = config.NumberCount.ExternalNumberCount > 4 ? 4 : config.NumberCount.ExternalNumberCount;
-            this.externalNumberCountMop = config.NumberCount.ExternalNumberCountMOP > 4 ? 4 : config.NumberCount.ExternalNumberCountMOP;
-            this.internalNumberCount = config.NumberCount.InternalNumberCount > 4 ? 4 : config.NumberCount.InternalNumberCount;
+            this.externalNumberCount = config.NumberCount.ExternalNumberCount > Constants.DefaultSettingsValues.DefaultExternalNumberCount ? Constants.DefaultSettingsValues.DefaultExternalNumberCount : config.NumberCount.ExternalNumberCount;
+            this.externalNumberCountMop = config.NumberCount.ExternalNumberCountMOP > Constants.DefaultSettingsValues.DefaultExternalNumberCountMOP ? Constants.DefaultSettingsValues.DefaultExternalNumberCountMOP : config.NumberCount.ExternalNumberCountMOP;
+            this.internalNumberCount = config.NumberCount.InternalNumberCount > Constants.DefaultSettingsValues.DefaultInternalNumberCount ? Constants.DefaultSettingsValues.DefaultInternalNumberCount : config.NumberCount.InternalNumberCount;
         }
 
         public OrderInfo MapOrderInfo(IKitchenOrder kitchenOrder, string terminalRole, bool canShowMultiOrders)
@@ -42,12 +43,12 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
             if (canShowMultiOrders)
                 orderInfo.GroupId = kitchenOrder.GroupKitchenOrderId;
 
-            var routData = GetKitchenOrderDataFromBalancerNotification(orderInfo.Id);
+            var routingData = GetKitchenOrderDataFromBalancerNotification(orderInfo.Id);
 
             orderInfo.AllExternalData = GetAllExternalData(kitchenOrder);
-            routData = routData ?? GetKitchenOrderDataSerialized(orderInfo.Id, orderInfo.AllExternalData);
+            routingData = routingData ?? GetKitchenOrderDataSerialized(orderInfo.Id, orderInfo.AllExternalData);
 
-            var items = GetKitchenOrderItemData(kitchenOrder.Id, routData);
+            var items = GetKitchenOrderItemData(kitchenOrder.Id, routingData);
             if (items == null || !items.Any())
             {
                 PluginContext.Log.Info(string.Format(
@@ -59,7 +60,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
             if(!AddItems(kitchenOrder, orderInfo, items))
                 return null;
 
-            SetOrderStatus(orderInfo, routData);
+            SetOrderStatus(orderInfo, routingData);
 
             SetIsCarOrMobileOrder(kitchenOrder, orderInfo);
             
@@ -208,10 +209,10 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
             List<ProductInfo> products = new List<ProductInfo>();
             foreach (var item in items)
             {
-                var keyValuePair = cookingItems.FirstOrDefault(itemFromOrder => itemFromOrder.Id == item.id);
-                if (keyValuePair != null)
+                var cookingItem = cookingItems.FirstOrDefault(itemFromOrder => itemFromOrder.Id == item.id);
+                if (cookingItem != null)
                 {
-                    AddKitchenProduct(keyValuePair, products);
+                    AddKitchenProduct(cookingItem, products);
                 }
             }
 
@@ -285,34 +286,34 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
                 {
                     if (CheckProductNeedShow(modifier.Product?.Number))
                     {
-                        var modifyValue = productItem.Modifiers.Where(mod => mod.Product.Id == modifier.Product.Id)?.ToList();
+                        var sameProductModifiers = productItem.Modifiers.Where(mod => mod.Product.Id == modifier.Product.Id)?.ToList();
                         
-                        var modifyValuesNotDeleted = modifyValue?.Where(mod => !mod.Deleted)?.ToList();
-                        var modifyValue3 = modifyValue?.LastOrDefault(mod => mod.Deleted);
+                        var notDeletedModifiers = sameProductModifiers?.Where(mod => !mod.Deleted)?.ToList();
+                        var lastDeletedModifier = sameProductModifiers?.LastOrDefault(mod => mod.Deleted);
 
-                        if (modifyValue?.Count > 1 && modifyValuesNotDeleted != null && modifyValuesNotDeleted.Any())
+                        if (sameProductModifiers?.Count > 1 && notDeletedModifiers != null && notDeletedModifiers.Any())
                         {
-                            if (modifyValuesNotDeleted?.Sum(mod => mod.Amount) == modifyValue3?.Amount)
+                            if (notDeletedModifiers?.Sum(mod => mod.Amount) == lastDeletedModifier?.Amount)
                             {
-                                var valForSetMod = modifyValuesNotDeleted.FirstOrDefault();
-                                if (valForSetMod != null)
+                                var firstNotDeletedModifier = notDeletedModifiers.FirstOrDefault();
+                                if (firstNotDeletedModifier != null)
                                     modifiersCorrection = new ModifierItem
                                     {
-                                        Id = valForSetMod.Id,
-                                        Amount = valForSetMod.Amount,
-                                        Deleted = valForSetMod.Deleted,
-                                        Name = valForSetMod.Product?.Name
+                                        Id = firstNotDeletedModifier.Id,
+                                        Amount = firstNotDeletedModifier.Amount,
+                                        Deleted = firstNotDeletedModifier.Deleted,
+                                        Name = firstNotDeletedModifier.Product?.Name
                                     };
                             }
                         }
-                        else if (modifyValuesNotDeleted != null && !modifyValuesNotDeleted.Any() && modifyValue3 != null)
+                        else if (notDeletedModifiers != null && !notDeletedModifiers.Any() && lastDeletedModifier != null)
                         {
                             modifiersCorrection = new ModifierItem
                             {
-                                Id = modifyValue3.Id,
-                                Amount = productItem.Deleted ? modifyValue3.Amount : 0,
-                                Deleted = modifyValue3.Deleted,
-                                Name = modifyValue3.Product?.Name
+                                Id = lastDeletedModifier.Id,
+                                Amount = productItem.Deleted ? lastDeletedModifier.Amount : 0,
+                                Deleted = lastDeletedModifier.Deleted,
+                                Name = lastDeletedModifier.Product?.Name
                             };
                         }
                     }
@@ -391,14 +392,12 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
         private static ProductSizeInfo SizeProductMapToDto(IProductSize size)
         {
             if (size == null) return null;
-            var productSizeInfo = new ProductSizeInfo
+            return new ProductSizeInfo
             {
                 Name = size.Name,
                 MenuIndex = size.MenuIndex,
                 KitchenName = size.KitchenName
             };
-
-            return productSizeInfo;
         }
 
         private static string OrderStatusMapToDto(string orderStatus)
@@ -433,11 +432,11 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
             PluginContext.Operations.AddOrUpdateKitchenOrderExternalData(order, "DATE_SHOWN", new ExternalDataItem(now.ToString("O"), true));
             orderInfo.TimeCreated = now;
         }
-        private DateTime? GetDateTimeFromKitchenOrder(Guid orderId, Dictionary<string, string> allExternalData, string constant)
+        private DateTime? GetDateTimeFromKitchenOrder(Guid orderId, Dictionary<string, string> allExternalData, string key)
         {
-            var dateString = GetExternalDataValueByKey(orderId, allExternalData, constant);
+            var dateString = GetExternalDataValueByKey(orderId, allExternalData, key);
             DateTime date;
-            return !string.IsNullOrWhiteSpace(dateString) && DateTime.TryParse(dateString, out date) ? (DateTime?) date : null;
+            return !string.IsNullOrWhiteSpace(dateString) && DateTime.TryParse(dateString, out date) ? date : null;
         }
 
         private string GetSpecialPrefixForOrder(string originName)
@@ -451,7 +450,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
             if (deliveryPrefix == null)
                 return string.Empty;
 
-            if (deliveryPrefix.Value.Length > 2)
+            if (deliveryPrefix.Value.Length > Constants.DefaultSettingsValues.DefaultDeliveryPrefixMaxLength)
                 return string.Empty;
 
             return deliveryPrefix.Value;
