@@ -67,7 +67,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
             
             ITerminal terminal = operationService.GetHostTerminal();
             
-            var terminalInfo = new PartialPluginInfo
+            return new PartialPluginInfo
             {
                 IsActive = config.PluginSettings.PluginEnabled,
                 ModuleId = moduleId,
@@ -76,8 +76,6 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services
                 TerminalName = "Fries on " + terminal.Name,
                 RegisteredExternalOperation = Utils.GetUniqueOperationName(terminal.Id, PluginType.Fri)
             };
-            
-            return terminalInfo;
         }
 
         /// <summary>

@@ -27,9 +27,9 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Models
 
             foreach(var c in statuses.ComponentStatuses)
             {
-                var stepName = LoadingStatus.Helpers.Enums.Helpers.EnumHelper.GetAttributeOfType<LoadingStatus.Helpers.Enums.Attributes.StatusValueAttribute>(c.Status);
-                var prevStepName = LoadingStatus.Helpers.Enums.Helpers.EnumHelper.GetAttributeOfType<System.ComponentModel.DescriptionAttribute>(c.Id);
-                result.Add(new TerminalLoadingStatus() { Message = c.Messages?.ToArray(), StepColor = stepName.Color, StepName = prevStepName.Description, StepText = stepName.Text });
+                var statusValue = LoadingStatus.Helpers.Enums.Helpers.EnumHelper.GetAttributeOfType<LoadingStatus.Helpers.Enums.Attributes.StatusValueAttribute>(c.Status);
+                var stepDescription = LoadingStatus.Helpers.Enums.Helpers.EnumHelper.GetAttributeOfType<System.ComponentModel.DescriptionAttribute>(c.Id);
+                result.Add(new TerminalLoadingStatus() { Message = c.Messages?.ToArray(), StepColor = statusValue.Color, StepName = stepDescription.Description, StepText = statusValue.Text });
             }
 
             return result;

@@ -38,7 +38,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services.KDSBalancerPluginServices
         /// <summary>
         /// выполняемый терминал
         /// </summary>
-        private readonly string termnialCode;
+        private readonly string terminalCode;
 
         /// <summary>
         /// Закешированные данные для KitchenOrder (с признаками того, что позиция перемещена по KVS и 
@@ -56,12 +56,12 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services.KDSBalancerPluginServices
             IUpdaterOrdersService updaterOrders,
             IEventViewerHelper eventViewerHelper,
             IFriesLogger logger,
-            string termnialCode)
+            string terminalCode)
         {
             this.logger = logger;
             this.eventViewerHelper = eventViewerHelper;
             this.updaterOrders = updaterOrders;
-            this.termnialCode = termnialCode;
+            this.terminalCode = terminalCode;
 
             this.Init();
         }
@@ -110,13 +110,13 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services.KDSBalancerPluginServices
         /// <summary>
         /// Обработчик нотификаций от бэка 
         /// </summary>
-        /// <param name="obj">данные внешнего плагина</param>
-        private void BalancerNotification(string obj)
+        /// <param name="notification">данные внешнего плагина</param>
+        private void BalancerNotification(string notification)
         {
             try
             {
-                this.logger.Info($"[BalancerNotificationService|BalancerNotification] Get balancer notification: {obj}");
-                var data = SerializeHelper.Deserialize<KitchenOrderData>(obj);
+                this.logger.Info($"[BalancerNotificationService|BalancerNotification] Get balancer notification: {notification}");
+                var data = SerializeHelper.Deserialize<KitchenOrderData>(notification);
 
                 try
                 {
@@ -175,7 +175,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services.KDSBalancerPluginServices
         {
             // Определяем, что "текущая" позиция перекинута на наш терминал,
             // значит обновляем данные в BrarovoOperational в любом случае
-            if (data.actions.Any(action => string.Equals(action.terminalCode, this.termnialCode, StringComparison.CurrentCultureIgnoreCase)))
+            if (data.actions.Any(action => string.Equals(action.terminalCode, this.terminalCode, StringComparison.CurrentCultureIgnoreCase)))
             {
                 return true;
             }
@@ -186,7 +186,7 @@ namespace Brarovo.Front.Api.IxleMex.Domain.Services.KDSBalancerPluginServices
             }
 
             // Признак того, что позиция перекинута куда-то по KVS
-            var isConveyMove = this.kitchenOrderData[data.kitchenOrderId].actions.Any(action => string.Equals(action.terminalCode, this.termnialCode, StringComparison.CurrentCultureIgnoreCase));
+            var isConveyMove = this.kitchenOrderData[data.kitchenOrderId].actions.Any(action => string.Equals(action.terminalCode, this.terminalCode, StringComparison.CurrentCultureIgnoreCase));
             if (!isConveyMove)
             {
                 // Команда перекинута целиком на другой KDS, удаляем из кеша и ничего не обновляем для команды
