@@ -50,7 +50,7 @@ namespace Brarovo.Synchronizer
 
         public void Dispose()
         {
-            UnsubscribeToEvents();
+            UnsubscribeFromEvents();
 
             dataReceiver?.StopListening();
             dataReceiver?.Dispose();
@@ -64,7 +64,7 @@ namespace Brarovo.Synchronizer
             dataSender.ErrorOccurred += ErrorOccurredEventHandler;
         }
 
-        private void UnsubscribeToEvents()
+        private void UnsubscribeFromEvents()
         {
             if (dataReceiver != null)
             {
